@@ -1,12 +1,10 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using Prime31.ZestKit;
 using UnityEngine.SceneManagement;
 using System;
 using System.Linq;
 using Photon;
-using ChatSystem;
 
 public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbacks
 {

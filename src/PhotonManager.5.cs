@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using Photon;
 using System;
-using UnoPack;
 
 public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks {
 	private const byte REMOVE_PLAYER_CARD_EVENT = 30;

@@ -274,6 +274,19 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 		return null;
 	}
 
+	/// <summary>
+	/// The player's slot in gamePlayers.
+	/// </summary>
+	private int getPlayerIndex(int playerId)
+	{
+		for (int i = 0; i < gamePlayers.Length; i++)
+		{
+			if (gamePlayers[i] != null && gamePlayers[i].ID == playerId)
+				return i;
+		}
+		return 0;
+	}
+
 	public override void OnPhotonPlayerDisconnected(PhotonPlayer otherPlayer)
 	{
 		Debug.LogError("OnPhotonPlayerDisconnected " + otherPlayer.ID);

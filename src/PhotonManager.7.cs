@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
-using Facebook.MiniJSON;
 using Photon;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -563,6 +562,19 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
             leaderBoardManager.UpdatePlayerCoins(num);
         }
     }
+    private void deductBetCoins()
+    {
+        int num = PlayerPrefs.GetInt("coins", 10000);
+        num -= (int)LevelManager.getInstance().gameBet;
+        PlayerPrefs.SetInt("coins", num);
+
+        LeaderBoardManager leaderBoardManager = LeaderBoardManager.getInstance();
+        if (leaderBoardManager != null)
+        {
+            leaderBoardManager.UpdatePlayerCoins(num);
+        }
+    }
+
     void ShowContinueDialog()
     {
 

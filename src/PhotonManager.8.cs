@@ -3,13 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using Facebook.Unity;
 using ExitGames.Client.Photon;
-using Plugins.SocialPlatform.Facebook;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
-using UnityEngine.Purchasing;
-using Stores;
 
 public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbacks
 {
@@ -238,6 +235,33 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
             }
             gamePlayers = tempPlayers;
             PhotonNetwork.RaiseEvent(SYCH_GAME_PLAYERS_ARRAY, tempPlayers, true, raiseEventOptions);
+        }
+    }
+
+    private void loadFacebookProfile()
+    {
+        // The local player's own name and picture, chosen the same way as the "pic" property that
+        // createRoom sends to the others.
+        playerViews[0].name.text = PlayerPrefs.GetString("name");
+        int avatar = PlayerPrefs.GetInt("avatar", 0);
+        if (FB.IsLoggedIn && avatar == -1)
+        {
+            loadFacebookProfile(AccessToken.CurrentAccessToken.UserId, profilePic);
+        }
+        else if (avatar >= 0 && avatar < avatars.Length)
+        {
+            profilePic.sprite = avatars[avatar];
+        }
+    }
+
+    private IEnumerator fetchProfilePic(string url, Image pic)
+    {
+        WWW www = new WWW(url);
+        yield return www;
+        if (string.IsNullOrEmpty(www.error))
+        {
+            Texture2D texture = www.texture;
+            pic.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
         }
     }
 
@@ -1304,6 +1328,25 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
     {
         RaiseEventOptions raiseEventOptions = new RaiseEventOptions { Receivers = ReceiverGroup.All };
         PhotonNetwork.RaiseEvent(SEND_MESSAGE, message, true, raiseEventOptions);
+    }
+
+    /// <summary>
+    /// Shows the text in the chat bubble of the player who sent it.
+    /// </summary>
+    private void ChatMessage(string message, int sender)
+    {
+        if (!hasPlayerInfo(sender))
+        {
+            return;
+        }
+        GameObject chatMessageUI = gamePlayerInfos[sender].chatMessageUI;
+        chatMessageUI.SetActive(true);
+        chatMessageUI.GetComponentInChildren<Text>().text = message;
+    }
+
+    private void ChatUnoMessage(string message, int playerId)
+    {
+        ChatMessage(message, playerId);
     }
 
     private void sendUnoMessage(string message, int playerId)

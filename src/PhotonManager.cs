@@ -4,13 +4,9 @@ using System.Collections.Generic;
 using System;
 using Photon;
 using ExitGames.Client.Photon;
-using ExitGames.Client.Photon.Lite;
 using UnityEngine.UI;
-using Ludo;
-using ExitGames.Client.Photon.Chat;
 using System.Linq;
 using Facebook.Unity;
-using UnityEngine.Analytics;
 
 public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbacks
 {
@@ -643,7 +639,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         ExitGames.Client.Photon.Hashtable p = new ExitGames.Client.Photon.Hashtable();
         p.Add("pic", FB.IsLoggedIn && avatar == -1 ? AccessToken.CurrentAccessToken.UserId : "Empty:" + avatar);
         PhotonNetwork.player.SetCustomProperties(p);
-        if (instance.gameMode == LevelManager.GameMode.RANDOM_ROOM)
+        if (instance.gameMode == LevelManager.GameMode.QUICK_PLAY)
         {
             Debug.LogError("Max Players:" + maxPlayers);
             // Only rooms created for the same maxPlayers are matched.
