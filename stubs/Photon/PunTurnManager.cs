@@ -29,6 +29,8 @@ public class PunTurnManager : Photon.PunBehaviour
 
     void OnEnable() => PhotonNetwork.OnEventCall += OnEvent;
 
+    void OnDisable() => PhotonNetwork.OnEventCall -= OnEvent;
+
     public void BeginTurn()
     {
         Turn++;

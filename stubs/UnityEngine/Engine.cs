@@ -34,8 +34,11 @@ namespace UnityEngine
 
         internal static T[] All<T>() where T : Object => behaviours.OfType<T>().Where(b => b != null).ToArray();
 
+        /// <summary>Unloads the scene: enabled behaviours get OnDisable, and everything is forgotten.</summary>
         public static void Reset()
         {
+            foreach (MonoBehaviour b in behaviours.ToArray())
+                if (b != null && awoken.Contains(b) && b.enabled) Call(b, "OnDisable");
             behaviours.Clear(); awoken.Clear(); started.Clear(); colliders.Clear(); timers.Clear(); coroutines.Clear();
             exceptions.Clear();
             loadedScene = null;
@@ -74,9 +77,12 @@ namespace UnityEngine
 
         static bool Live(MonoBehaviour b) => b != null && b.enabled && b.gameObject.activeInHierarchy;
 
+        static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+
         internal static void Call(Object target, string method)
         {
-            MethodInfo m = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            if (!methods.TryGetValue((target.GetType(), method), out MethodInfo m))
+                methods[(target.GetType(), method)] = m = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
             if (m != null) Guard(() => m.Invoke(target, null));
         }
 
