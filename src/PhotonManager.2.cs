@@ -259,7 +259,11 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 
             if (pId == PhotonNetwork.player.ID) {
                 Card cardView = unoCardsViews[cardId].GetComponent<Card>();
-                isWildCard(cardView);
+                // A drawn wild waits for KeepWildCard or MoveWildCard, which end the turn.
+                if (isWildCard(cardView)) {
+                    wildCardConfirmPanel.SetActive(true);
+                    return;
+                }
                 resetPlayerHighlighter(pId);
                 handleExistingCard(currentUnoCard);
             }
@@ -741,6 +745,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         if (opt == PhotonNetwork.player.ID) {
             int bet = (int)LevelManager.getInstance().gameBet / 2;
             unoCoins.text = bet.ToString();
+            rewardPlayer(bet);
         }
 
         LeaderBoardManager lManager = LeaderBoardManager.getInstance();

@@ -84,10 +84,11 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 
     public void MoveWildCard()
     {
-        wilcardCard = null;
         wildCardConfirmPanel.SetActive(false);
-        Card cardComponent, current_Card = currentUnoCard.GetComponent<Card>();
-        // Takes the first entry whose value and colour match the current card. Identical
+        Card cardComponent, current_Card = wilcardCard.GetComponent<Card>();
+        wilcardCard = null;
+        isDrawFourWildCard = current_Card.cardValue == Card.UnoCardValue.DRAW_FOUR;
+        // Takes the first entry whose value and colour match the drawn wild. Identical
         // duplicates resolve to whichever comes first in enumeration.
         foreach (KeyValuePair<int, GameObject> single in instantiatedUnoCards)
         {
@@ -95,7 +96,8 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
             if (cardComponent.cardValue == current_Card.cardValue &&
                 cardComponent.cardColor == current_Card.cardColor)
             {
-                showColorSelector(single.Key, currentUnoCard);
+                single.Value.transform.parent = discardContainer.transform;
+                showColorSelector(single.Key, single.Value);
                 break;
             }
         }

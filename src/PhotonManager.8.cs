@@ -462,8 +462,8 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 
     /// <summary>
     /// On timeout the local turn is cleared and the hand collapsed before everyone is told whose
-    /// turn ended. An open challenge is answered yes, and an open colour picker gets a random value
-    /// 0..4.
+    /// turn ended. An open challenge is answered yes, and an open colour picker gets a random colour
+    /// 0..3.
     /// </summary>
     public void OnTurnTimeEnds(int turn)
     {
@@ -484,7 +484,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         }
         else if (colorPickerPanel.activeSelf && !IsGameOver)
         {
-            unoPlayerSelectedColor = Random.Range(0, 5);
+            unoPlayerSelectedColor = Random.Range(0, 4);
             OnColorSelected();
         }
     }

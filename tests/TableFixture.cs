@@ -40,7 +40,38 @@ public abstract class TableFixture : IDisposable
             Assert.True(Time.time < end, "timed out at " + Time.time + "\n" + Table.Show());
     }
 
-    protected void RunUntilMyTurn() => RunUntil(() => table.playableUnoCards.Count > 0 && Private<bool>("isUnoPlayerTurn"));
+    protected int Turn => table.unoPlayers[table.unoGamePlayerIndex];
+
+    protected bool MyTurn => Private<bool>("isUnoPlayerTurn") && Turn == Me && table.cardHighlights.activeSelf;
+
+    /// <summary>The id of a card in my hand that is (or is not) raised as playable and matches; -1 when none.</summary>
+    protected int Card(bool playable, Func<Card, bool> match = null) => table.instantiatedUnoCards
+        .Where(c => table.playableUnoCards.Contains(c.Value) == playable && (match == null || match(c.Value.GetComponent<Card>())))
+        .Select(c => c.Key).DefaultIfEmpty(-1).First();
+
+    protected static bool IsWild(Card card) => card.cardValue >= global::Card.UnoCardValue.WILD_CARD;
+
+    /// <summary>
+    /// Plays my turns as a player would (a playable plain card, else the deck, keeping a drawn wild)
+    /// until the condition holds; it is looked at every frame.
+    /// </summary>
+    protected void PlayUntil(Func<bool> condition, float seconds = 1200f)
+    {
+        for (float end = Time.time + seconds; ;)
+        {
+            RunUntil(() => condition() || MyTurn || table.unoGameOverPanel.activeSelf, end - Time.time);
+            if (condition()) return;
+            Assert.False(table.unoGameOverPanel.activeSelf, "game over before the situation came");
+            Engine.RunFor(1f);
+            if (condition()) return;
+            int card = Card(true, c => !IsWild(c));
+            Table.Run(card >= 0 ? "play " + card : "deck");
+            Engine.RunFor(1f);
+            if (condition()) return;
+            if (table.wildCardConfirmPanel.activeSelf) Table.Run("press KeepWildCard");
+            RunUntil(() => !MyTurn, 120f);
+        }
+    }
 
     public void Dispose()
     {
