@@ -1,4 +1,5 @@
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 /// <summary>The local player's own moves, given through Input and the scene's buttons.</summary>
@@ -12,8 +13,8 @@ public class PlayerMoveTests : TableFixture
     public void DraggingAPlayableCardPlaysItAndAnUnplayableOneOnlySwitchesTheLayout()
     {
         Start(seed: 3);
-        PlayUntil(() => MyTurn && Card(true, c => !IsWild(c)) >= 0 && Card(false) >= 0);
-        int blocked = Card(false), playable = Card(true, c => !IsWild(c));
+        PlayUntil(() => MyTurn && HandCard(true, c => !IsWild(c)) >= 0 && HandCard(false) >= 0);
+        int blocked = HandCard(false), playable = HandCard(true, c => !IsWild(c));
         bool circular = Private<bool>("isCircular");
 
         Table.Run("play " + blocked);
@@ -37,7 +38,7 @@ public class PlayerMoveTests : TableFixture
         Table.Run("deck");
         Assert.Equal(hand, Cards(Me));
 
-        PlayUntil(() => MyTurn && Card(true) < 0);
+        PlayUntil(() => MyTurn && HandCard(true) < 0);
         int drawn = table.unoCards[0];
         Card face = table.unoCardsViews[drawn].GetComponent<Card>();
         bool matches = !IsWild(face) && (face.cardColor == Top.cardColor || face.cardValue == Top.cardValue);
@@ -46,5 +47,93 @@ public class PlayerMoveTests : TableFixture
         RunUntil(() => Turn != Me || table.wildCardConfirmPanel.activeSelf);
         Assert.Equal(matches ? hand : hand + 1, Cards(Me));
         Assert.Equal(matches, table.unoDiscardPile.Last() == drawn);
+    }
+
+    [Fact]
+    public void APlayedWildTakesThePickedColourForTheNextPlayer()
+    {
+        Start(seed: 8);
+        PlayUntil(() => MyTurn && HandCard(true, IsWild) >= 0);
+        int wild = HandCard(true, IsWild);
+        Table.Run("play " + wild);
+        Assert.True(table.colorPickerPanel.activeSelf);
+
+        Table.Run("press OnBlueColorSelected");
+        RunUntil(() => Turn != Me);
+        Engine.RunFor(1f);
+        Assert.Equal(wild, table.unoDiscardPile.Last());
+        Assert.Equal(Card.UnoCardColor.BLUE, Top.cardColor);
+        Assert.Equal((int)Card.UnoCardColor.BLUE, Private<int[]>("highlights")[1]);
+    }
+
+    [Theory]
+    [InlineData(16, "MoveWildCard")]
+    [InlineData(5, "KeepWildCard")]
+    public void ADrawnWildIsPlayedOrKept(int seed, string button)
+    {
+        Start(seed: seed);
+        PlayUntil(() => table.wildCardConfirmPanel.activeSelf);
+        int wild = table.unoPlayersCard[Me].Last(id => IsWild(table.unoCardsViews[id].GetComponent<Card>()));
+        Table.Run("press " + button);
+        if (button == "MoveWildCard") Table.Run("press OnGreenColorSelected");
+        RunUntil(() => Turn != Me);
+        Engine.RunFor(1f);
+
+        Assert.Equal(button == "KeepWildCard", table.instantiatedUnoCards.ContainsKey(wild));
+        Assert.Equal(button == "KeepWildCard", table.unoPlayersCard[Me].Contains(wild));
+        if (button == "MoveWildCard") Assert.Equal(Card.UnoCardColor.GREEN, Top.cardColor);
+    }
+
+    [Theory]
+    [InlineData(8, "ChallengeYesClicked")]
+    [InlineData(21, "ChallengeNoClicked")]
+    public void ADrawFourPlayedOnYouCanBeChallenged(int seed, string answer)
+    {
+        Start(seed: seed);
+        PlayUntil(() => table.challengePanel.activeSelf);
+        int sender = Private<int>("draw4SentPlayerId");
+        bool senderHeldTheColour = Private<int>("hasSameColorCards") == 1;
+        int mine = Cards(Me), theirs = Cards(sender);
+
+        Table.Run("press " + answer);
+        Engine.RunFor(2f);
+
+        if (answer == "ChallengeNoClicked") Assert.Equal((mine + 4, theirs), (Cards(Me), Cards(sender)));
+        else if (senderHeldTheColour) Assert.Equal((mine, theirs + 4), (Cards(Me), Cards(sender)));
+        else Assert.Equal((mine + 6, theirs), (Cards(Me), Cards(sender)));
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void UnoSaidAtTwoCardsSparesTheFineThatAnUndeclaredLastCardGets(bool sayUno)
+    {
+        Start(seed: 3);
+        PlayUntil(() => MyTurn && Cards(Me) == 2 && HandCard(true, c => !IsWild(c)) >= 0);
+        Assert.True(table.unoButton.activeSelf);
+        if (sayUno) Table.Run("press SayUNOClicked");
+        Table.Run("play " + HandCard(true, c => !IsWild(c)));
+        Engine.RunFor(3f);
+
+        Assert.Equal(sayUno ? 1 : 3, Cards(Me));
+        if (sayUno) Assert.Equal("UNO", table.chatMessageBottom.GetComponentInChildren<UnityEngine.UI.Text>().text);
+    }
+
+    [Fact]
+    public void ATurnLeftAloneIsSkippedAndAnOpenColourPickerGetsAColour()
+    {
+        Start(seed: 8);
+        PlayUntil(() => MyTurn && HandCard(true, IsWild) >= 0);
+        Table.Run("play " + HandCard(true, IsWild));
+        Assert.True(table.colorPickerPanel.activeSelf);
+        RunUntil(() => Turn != Me, 61f);
+        Engine.RunFor(1f);
+        Assert.NotEqual(Card.UnoCardColor.BLACK, Top.cardColor);
+
+        RunUntil(() => MyTurn);
+        RunUntil(() => Turn != Me, 61f);
+        Assert.Equal("TIME OUT! SKIPPED", table.unoTextMessage.text);
+        Assert.Empty(Engine.exceptions);
     }
 }

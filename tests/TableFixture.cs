@@ -45,7 +45,7 @@ public abstract class TableFixture : IDisposable
     protected bool MyTurn => Private<bool>("isUnoPlayerTurn") && Turn == Me && table.cardHighlights.activeSelf;
 
     /// <summary>The id of a card in my hand that is (or is not) raised as playable and matches; -1 when none.</summary>
-    protected int Card(bool playable, Func<Card, bool> match = null) => table.instantiatedUnoCards
+    protected int HandCard(bool playable, Func<Card, bool> match = null) => table.instantiatedUnoCards
         .Where(c => table.playableUnoCards.Contains(c.Value) == playable && (match == null || match(c.Value.GetComponent<Card>())))
         .Select(c => c.Key).DefaultIfEmpty(-1).First();
 
@@ -64,7 +64,7 @@ public abstract class TableFixture : IDisposable
             Assert.False(table.unoGameOverPanel.activeSelf, "game over before the situation came");
             Engine.RunFor(1f);
             if (condition()) return;
-            int card = Card(true, c => !IsWild(c));
+            int card = HandCard(true, c => !IsWild(c));
             Table.Run(card >= 0 ? "play " + card : "deck");
             Engine.RunFor(1f);
             if (condition()) return;
