@@ -67,8 +67,8 @@ public class PlayerMoveTests : TableFixture
     }
 
     [Theory]
-    [InlineData(16, "MoveWildCard")]
-    [InlineData(5, "KeepWildCard")]
+    [InlineData(26, "MoveWildCard")]
+    [InlineData(31, "KeepWildCard")]
     public void ADrawnWildIsPlayedOrKept(int seed, string button)
     {
         Start(seed: seed);

@@ -52,7 +52,8 @@ public abstract class TableFixture : IDisposable
     protected static bool IsWild(Card card) => card.cardValue >= global::Card.UnoCardValue.WILD_CARD;
 
     /// <summary>
-    /// Plays my turns as a player would (a playable plain card, else the deck, keeping a drawn wild)
+    /// Plays my turns as a player would (UNO when it is offered, a playable plain card, else a wild
+    /// for red, else the deck, keeping a drawn wild)
     /// until the condition holds; it is looked at every frame.
     /// </summary>
     protected void PlayUntil(Func<bool> condition, float seconds = 1200f)
@@ -64,8 +65,10 @@ public abstract class TableFixture : IDisposable
             Assert.False(table.unoGameOverPanel.activeSelf, "game over before the situation came");
             Engine.RunFor(1f);
             if (condition()) return;
-            int card = HandCard(true, c => !IsWild(c));
-            Table.Run(card >= 0 ? "play " + card : "deck");
+            if (table.unoButton.activeSelf) Table.Run("press SayUNOClicked");
+            int card = HandCard(true, c => !IsWild(c)), wild = HandCard(true, IsWild);
+            Table.Run(card >= 0 ? "play " + card : wild >= 0 ? "play " + wild : "deck");
+            if (table.colorPickerPanel.activeSelf) Table.Run("press OnRedColorSelected");
             Engine.RunFor(1f);
             if (condition()) return;
             if (table.wildCardConfirmPanel.activeSelf) Table.Run("press KeepWildCard");
