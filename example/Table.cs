@@ -85,6 +85,9 @@ public static class Table
         table.playerViews[0].container = table.unoCardContainer;
         table.playerViews[0].chatMessageUI = table.chatMessageBottom;
         table.searchingPanel.SetActive(true);
+        table.doubleCoinsUI.SetActive(true);
+        table.doubleCoinsUI.transform.SetParent(table.unoGameOverPanel.transform);
+        table.rewardedVideoUI.transform.SetParent(table.unoGameOverPanel.transform);
         return table;
     }
 
@@ -239,7 +242,8 @@ public static class Table
             Text chat = seat.chatMessageUI.GetComponentInChildren<Text>();
             if (seat.chatMessageUI.activeSelf && chat.text.Length > 0) lines.Add($"{seat.chatMessageUI.name}: {chat.text}");
         }
-        lines.Add($"coins {PlayerPrefs.GetInt("coins", 10000)}, xp {PlayerPrefs.GetInt("xp", 0)}" + (Engine.loadedScene != null ? ", scene " + Engine.loadedScene : ""));
+        lines.Add($"coins {PlayerPrefs.GetInt("coins", 10000)}, xp {PlayerPrefs.GetInt("xp", 0)}" + (LevelManager.getInstance().rateUsShown ? ", rate us asked" : "")
+            + $", ads: {AdNetwork.bannersShown} banners, {AdNetwork.interstitialsShown} interstitials, {AdNetwork.rewardedVideosShown} videos" + (Engine.loadedScene != null ? ", scene " + Engine.loadedScene : ""));
         return string.Join("\n", lines);
     }
 }

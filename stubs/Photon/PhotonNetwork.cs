@@ -119,7 +119,7 @@ public static class PhotonNetwork
     {
         gameVersion = version;
         if (UnityEngine.Object.FindObjectOfType<PhotonHandler>() == null)
-            new GameObject("PhotonMono").AddComponent<PhotonHandler>();
+            UnityEngine.Object.DontDestroyOnLoad(new GameObject("PhotonMono").AddComponent<PhotonHandler>());
         string[] address = (Environment.GetEnvironmentVariable("PHOTON_SERVER") ?? "localhost:5055").Split(':');
         try
         {
@@ -233,7 +233,7 @@ public static class PhotonNetwork
             Action<Photon.PunBehaviour> callback = callbacks.Dequeue();
             foreach (Photon.PunBehaviour b in Engine.All<Photon.PunBehaviour>()) Engine.Guard(() => callback(b));
         }
-        if (room == null) return;
+        if (!connected) return;
         JsonNode answer = Send(new JsonObject { ["op"] = "poll" });
         if (answer == null) return;
         Room current = room;

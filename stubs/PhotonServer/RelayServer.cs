@@ -206,6 +206,7 @@ public class RelayServer
         Room room = actor.room;
         if (room == null) return;
         actor.room = null;
+        actor.news.Clear();
         room.actors.Remove(actor);
         Tell(room.actors, new JsonObject { ["kind"] = "leave", ["id"] = actor.id });
         if (room.actors.Count == 0)

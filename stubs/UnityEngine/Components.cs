@@ -201,7 +201,7 @@ namespace UnityEngine.SceneManagement
     {
         public static void LoadScene(string sceneName)
         {
-            Engine.loadedScene = sceneName;
+            Engine.LoadScene(sceneName);
             Debug.Log("LoadScene " + sceneName);
         }
     }

@@ -34,12 +34,35 @@ namespace UnityEngine
 
         internal static T[] All<T>() where T : Object => behaviours.OfType<T>().Where(b => b != null).ToArray();
 
-        /// <summary>Unloads the scene: enabled behaviours get OnDisable, and everything is forgotten.</summary>
-        public static void Reset()
+        static readonly HashSet<Object> kept = new HashSet<Object>();
+        static bool unloadScene;
+
+        internal static void Keep(Object target) => kept.Add(target);
+
+        internal static void LoadScene(string sceneName)
+        {
+            loadedScene = sceneName;
+            unloadScene = true;
+        }
+
+        /// <summary>Enabled behaviours of the scene get OnDisable, and the scene's objects are dropped.</summary>
+        static void Unload(bool everything)
         {
             foreach (MonoBehaviour b in behaviours.ToArray())
-                if (b != null && awoken.Contains(b) && b.enabled) Call(b, "OnDisable");
-            behaviours.Clear(); awoken.Clear(); started.Clear(); colliders.Clear(); timers.Clear(); coroutines.Clear();
+                if (b != null && (everything || !kept.Contains(b)) && awoken.Contains(b) && b.enabled) Call(b, "OnDisable");
+            behaviours.RemoveAll(b => everything || !kept.Contains(b));
+            colliders.Clear();
+            timers.Clear();
+            coroutines.Clear();
+            unloadScene = false;
+        }
+
+        /// <summary>Unloads everything, as when the program ends.</summary>
+        public static void Reset()
+        {
+            Unload(true);
+            kept.Clear();
+            awoken.Clear(); started.Clear();
             exceptions.Clear();
             loadedScene = null;
             Time.time = 0f;
@@ -48,6 +71,7 @@ namespace UnityEngine
         /// <summary>Runs one frame: lifecycle calls, Update, due invokes and coroutines.</summary>
         public static void Step()
         {
+            if (unloadScene) Unload(false);
             Input.NextFrame();
             Time.deltaTime = frameStep;
             Time.time += frameStep;

@@ -35,6 +35,8 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object => Engine.Find<T>();
 
+        public static void DontDestroyOnLoad(Object target) => Engine.Keep(target);
+
         public override string ToString() => name;
     }
 
