@@ -212,7 +212,7 @@ public static class Table
     /// <summary>The table as text: seats, turn, discard, hand, open panels and set texts.</summary>
     public static string Show()
     {
-        List<string> lines = new List<string> { $"time {Time.time:F1}s" };
+        List<string> lines = new List<string> { $"time {Time.time:F1}s, " + (PhotonNetwork.room != null ? "room " + PhotonNetwork.room.Name : PhotonNetwork.connected ? "no room" : "not connected") };
         Dictionary<int, GamePlayerInfo> infos = Private<Dictionary<int, GamePlayerInfo>>("gamePlayerInfos");
         if (infos == null)
             lines.AddRange(table.playerViews.Where(v => v.view.activeSelf && v.name.text.Length > 0).Select(v => "seat: " + v.name.text));
@@ -233,9 +233,9 @@ public static class Table
             .Where(f => !Shown.Contains(f.Name) && f.GetValue(table) is GameObject go && go.activeInHierarchy && go.GetComponent<Card>() == null).Select(f => f.Name)));
         foreach (FieldInfo f in typeof(PhotonManager).GetFields(BindingFlags.Instance | BindingFlags.Public))
         {
-            IEnumerable<Text> texts = f.GetValue(table) is Text t ? new[] { t } : f.GetValue(table) as Text[] ?? new Text[0];
-            foreach (Text text in texts)
-                if (text.text.Length > 0 && f.Name != "logTextView" && f.Name != "TimerView") lines.Add($"{text.name}: {text.text.Replace("\n", " / ")}");
+            Text[] texts = f.GetValue(table) is Text t ? new[] { t } : f.GetValue(table) as Text[] ?? new Text[0];
+            string set = string.Join(", ", texts.Where(text => text.text.Length > 0).Select(text => text.text.Replace("\n", " / ")));
+            if (set.Length > 0 && f.Name != "logTextView" && f.Name != "TimerView") lines.Add($"{f.Name}: {set}");
         }
         foreach (GamePlayerView seat in table.playerViews)
         {

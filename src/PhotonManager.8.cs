@@ -195,6 +195,9 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 
     public void LeaveRoom()
     {
+        // The flag keeps OnConnectedToMaster from looking for another room once this one is left.
+        leaveRoom = true;
+        PhotonNetwork.LeaveRoom();
     }
 
     public void showStartButton()
@@ -1322,6 +1325,15 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
             userTouchedCard = getCardFromInstantiatedCards(gameCards[smallHeartCard].GetComponent<Card>());
             PushCard();
         }
+    }
+
+    /// <summary>
+    /// The chat panel's send button: the typed text goes to every table.
+    /// </summary>
+    public void OnSendMessageClicked()
+    {
+        sendMessage(messageBox.text);
+        messageBox.text = string.Empty;
     }
 
     private void sendMessage(string message)

@@ -105,7 +105,7 @@ public class RelayServer
         switch ((string)request["op"])
         {
             case "joinRandom":
-                Room match = rooms.Values.FirstOrDefault(r => r.visible && r.open && r.actors.Count > 0 && r.actors.Count < r.max
+                Room match = rooms.Values.FirstOrDefault(r => r.visible && CanEnter(r) && r.actors.Count > 0
                     && r.max == (int)request["max"] && r.version == (string)request["version"]);
                 return match == null ? Fail() : Enter(actor, match, request);
             case "create":
@@ -170,7 +170,7 @@ public class RelayServer
 
     static JsonNode Fail() => new JsonObject { ["ok"] = false };
 
-    static bool CanEnter(Room room) => room.open && room.actors.Count < room.max;
+    static bool CanEnter(Room room) => room.open && (room.max == 0 || room.actors.Count < room.max);
 
     Room Find(string name)
     {
@@ -208,7 +208,6 @@ public class RelayServer
         actor.room = null;
         actor.news.Clear();
         room.actors.Remove(actor);
-        Tell(room.actors, new JsonObject { ["kind"] = "leave", ["id"] = actor.id });
         if (room.actors.Count == 0)
         {
             room.emptySince = DateTime.UtcNow;
@@ -219,6 +218,7 @@ public class RelayServer
             room.master = room.actors.Min(a => a.id);
             Tell(room.actors, new JsonObject { ["kind"] = "master", ["id"] = room.master });
         }
+        Tell(room.actors, new JsonObject { ["kind"] = "leave", ["id"] = actor.id });
     }
 
     static void Tell(IEnumerable<Actor> actors, JsonObject message)

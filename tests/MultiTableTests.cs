@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+/// <summary>Several tables, each its own process of the start, against one Photon server stand-in.</summary>
+public class MultiTableTests : IDisposable
+{
+    readonly RelayServer server = new RelayServer(0);
+    readonly List<TableProcess> tables = new List<TableProcess>();
+
+    TableProcess Table(string name, params string[] args)
+    {
+        TableProcess table = new TableProcess(server.Port, name, args);
+        tables.Add(table);
+        return table;
+    }
+
+    static void WaitAll(string command, params TableProcess[] tables)
+    {
+        foreach (TableProcess table in tables) table.Send(command);
+    }
+
+    static List<string> Seats(List<string> show) => show.Where(l => l.StartsWith("seat")).Select(l => l.Replace(" (you)", "")).OrderBy(l => l).ToList();
+
+    static string Game(List<string> show) => string.Join("\n", Seats(show).Select(s => s.Replace(" <- turn", "")).Append(TableProcess.Line(show, "discard")));
+
+    string FriendRoomCode(TableProcess creator)
+    {
+        creator.Send("wait 1");
+        List<string> show = creator.Show();
+        Assert.Contains("shareRoomIdPanel", TableProcess.Line(show, "open"));
+        return TableProcess.Line(show, "matchcode: ").Substring("matchcode: ".Length);
+    }
+
+    [Fact]
+    public void FriendsJoiningByTheCodeFillTheRoomAndAllSeeOneGame()
+    {
+        TableProcess ann = Table("Ann", "--mode", "create");
+        string code = FriendRoomCode(ann);
+        Assert.Matches("^[1-9][0-9]{3}$", code);
+        TableProcess[] friends = { Table("Bob", "--mode", "join", "--room", code), Table("Cy", "--mode", "join", "--room", code), Table("Di", "--mode", "join", "--room", code) };
+        WaitAll("wait 8", friends.Prepend(ann).ToArray());
+
+        List<string>[] shows = friends.Prepend(ann).Select(t => t.Show()).ToArray();
+        Assert.Equal(4, Seats(shows[0]).Count);
+        Assert.All(Seats(shows[0]), seat => Assert.Matches(@"^seat: (Ann|Bob|Cy|Di) \[\d\] 7 cards", seat));
+        Assert.All(shows, show => Assert.Equal(Game(shows[0]), Game(show)));
+    }
+
+    [Fact]
+    public void ACodeWithNoRoomOpensTheJoinFailedPanel()
+    {
+        TableProcess bob = Table("Bob", "--mode", "join", "--room", "1234");
+        bob.Send("wait 2");
+        Assert.Contains("roomJoinFailedPanel", TableProcess.Line(bob.Show(), "open"));
+    }
+
+    [Fact]
+    public void TwoQuickPlayersMeetAndBotsFillTheOtherSeats()
+    {
+        (TableProcess ann, TableProcess bob) = TwoQuickPlayersDealt();
+        List<string> annShow = ann.Show(), bobShow = bob.Show();
+        Assert.Equal(Game(annShow), Game(bobShow));
+        Assert.Equal(2, Seats(annShow).Count(s => s.Contains("[1]") || s.Contains("[2]")));
+        Assert.Equal(2, Seats(annShow).Count(s => s.Contains("[50]") || s.Contains("[60]")));
+    }
+
+    (TableProcess, TableProcess) TwoQuickPlayersDealt()
+    {
+        TableProcess ann = Table("Ann", "--mode", "quick", "--seed", "1");
+        ann.Send("wait 1");
+        ann.Show();
+        TableProcess bob = Table("Bob", "--mode", "quick", "--seed", "2");
+        WaitAll("wait 20", ann, bob);
+        return (ann, bob);
+    }
+
+    [Fact]
+    public void TypedChatShowsInTheSendersBubbleOnEveryTable()
+    {
+        (TableProcess ann, TableProcess bob) = TwoQuickPlayersDealt();
+        bob.Send("chat hello all");
+        bob.Send("press OnSendMessageClicked");
+        WaitAll("wait 1", ann, bob);
+
+        Assert.Equal("chatMessageBottom: hello all", TableProcess.Line(bob.Show(), "chatMessageBottom"));
+        Assert.Contains(ann.Show(), line => System.Text.RegularExpressions.Regex.IsMatch(line, @"^chat\d: hello all$"));
+    }
+
+    [Fact]
+    public void APlayerWhoQuitsBeforeTheDealFreesTheSeatAndDoesNotLookForAnotherRoom()
+    {
+        TableProcess ann = Table("Ann", "--mode", "create");
+        string code = FriendRoomCode(ann);
+        TableProcess bob = Table("Bob", "--mode", "join", "--room", code);
+        WaitAll("wait 3", ann, bob);
+        Assert.Contains("seat: Bob", ann.Show());
+        bob.Send("press LeaveRoom");
+        WaitAll("wait 2", ann, bob);
+
+        List<string> annShow = ann.Show();
+        Assert.Equal(new[] { "seat: Ann" }, Seats(annShow));
+        Assert.Equal("searchingMessage: Searching For Players...", TableProcess.Line(annShow, "searchingMessage"));
+        Assert.EndsWith("no room", bob.Show()[0]);
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void APlayerWhoQuitsAfterTheDealIsReplacedByABotAndTheGameGoesOn(bool masterQuits)
+    {
+        (TableProcess ann, TableProcess bob) = TwoQuickPlayersDealt();
+        (TableProcess leaving, TableProcess staying, string name, string bot) = masterQuits ? (ann, bob, "Ann", "[30]") : (bob, ann, "Bob", "[40]");
+        int before = int.Parse(System.Text.RegularExpressions.Regex.Match(TableProcess.Line(staying.Show(), "discard"), @"pile (\d+)").Groups[1].Value);
+        leaving.Send("press LeaveRoom");
+        staying.Send("wait 70");
+
+        List<string> show = staying.Show();
+        Assert.Contains(Seats(show), seat => seat.StartsWith("seat: " + name + " " + bot));
+        int after = int.Parse(System.Text.RegularExpressions.Regex.Match(TableProcess.Line(show, "discard"), @"pile (\d+)").Groups[1].Value);
+        Assert.True(after > before, show[0] + ": the discard pile went from " + before + " to " + after);
+    }
+
+    public void Dispose()
+    {
+        foreach (TableProcess table in tables) table.Dispose();
+        server.Stop();
+    }
+}
