@@ -76,8 +76,11 @@ public static class Table
         table.deckPosition.transform.position = new Vector3(-1f, 0.3f, -1f);
         table.discardContainer.transform.position = new Vector3(1f, 0.3f, 0f);
         table.bottomplayerlocation.position = new Vector3(0f, -3.5f, 0f);
+        GameObject[] suits = { table.spadeContainer, table.heartContainer, table.clubesContainer, table.diamondContainer };
+        for (int i = 0; i < suits.Length; i++) suits[i].transform.position = new Vector3(i * 1.3f - 1.9f, -3f, 0f);
         foreach (string child in new[] { "message", "xp" }) Component<Text>(child).transform.SetParent(table.adRewardedPanel.transform);
         table.chatMessageBottom.AddComponent<Animator>();
+        table.bottomMedal.AddComponent<Image>();
         Component<Text>("chatText").transform.SetParent(table.chatMessageBottom.transform);
         Vector3[] seats = { new Vector3(0f, -3.5f, 0f), new Vector3(-2.2f, 0.5f, 0f), new Vector3(0f, 3.5f, 0f), new Vector3(0f, 0f, 0f), new Vector3(2.2f, 0.5f, 0f) };
         table.playerViews = seats.Select((seat, i) => Seat(i, seat)).ToArray();
@@ -85,6 +88,8 @@ public static class Table
         table.playerViews[0].container = table.unoCardContainer;
         table.playerViews[0].chatMessageUI = table.chatMessageBottom;
         table.searchingPanel.SetActive(true);
+        table.drawView.gameObject.SetActive(false);
+        table.lostView.gameObject.SetActive(false);
         table.doubleCoinsUI.SetActive(true);
         table.doubleCoinsUI.transform.SetParent(table.unoGameOverPanel.transform);
         table.rewardedVideoUI.transform.SetParent(table.unoGameOverPanel.transform);
@@ -166,8 +171,9 @@ public static class Table
                 return "";
             case "play":
             case "tap":
-                if (!table.instantiatedUnoCards.TryGetValue(int.Parse(rest), out GameObject card)) return "no card " + rest + " in your hand";
-                Vector3 point = card.transform.position + new Vector3(-0.2f, 0f, 0f);
+                GameObject card = table.instantiatedUnoCards.TryGetValue(int.Parse(rest), out GameObject unoCard) ? unoCard : TrickCard(int.Parse(rest));
+                if (card == null) return "no card " + rest + " in your hand";
+                Vector3 point = card.transform.position + (unoCard != null ? new Vector3(-0.2f, 0f, 0f) : new Vector3(0f, 0.3f, 0f));
                 Finger(point, words[0] == "play" ? 1.5f : 0f);
                 return "";
             case "deck":
@@ -205,6 +211,10 @@ public static class Table
         Engine.Step();
     }
 
+    /// <summary>The card of the trick game's hand with that index of gameCards.</summary>
+    static GameObject TrickCard(int index) => Private<List<GameObject>>("instantiatedCards")
+        .FirstOrDefault(c => index < table.gameCards.Length && c.GetComponent<Card>().suit == table.gameCards[index].GetComponent<Card>().suit && c.GetComponent<Card>().value == table.gameCards[index].GetComponent<Card>().value);
+
     static T Private<T>(string name) => (T)typeof(PhotonManager).GetField(name, Fields).GetValue(table);
 
     public static string Face(int cardId) => table.unoCardsViews[cardId].name;
@@ -219,18 +229,24 @@ public static class Table
         RectTransform[] places = { table.firstPlayerPosition, table.secondPlayerPosition, table.thirdPlayerPosition, table.fourthPlayerPosition };
         foreach (KeyValuePair<int, GamePlayerInfo> seat in infos ?? new Dictionary<int, GamePlayerInfo>())
         {
-            int id = seat.Key, place = Array.FindIndex(places, p => (p.position - seat.Value.view.transform.position).ToString() == Vector3.zero.ToString());
-            bool turn = !table.unoGameOverPanel.activeSelf && table.unoPlayers.Count > table.unoGamePlayerIndex && table.unoPlayers[table.unoGamePlayerIndex] == id;
-            lines.Add($"seat: {seat.Value.playerName}{(id == PhotonNetwork.player.ID ? " (you)" : "")} [{id}] {table.unoPlayersCard[id].Count} cards"
-                + (turn ? " <- turn" : "") + (place >= 0 ? $" place {place + 1}" : ""));
+            int id = seat.Key, place = Array.FindIndex(places, p => p.position.ToString() == seat.Value.view?.transform.position.ToString());
+            bool turn = table.unoPlayersCard.Count > 0 ? !table.unoGameOverPanel.activeSelf && table.unoPlayers.Count > table.unoGamePlayerIndex && table.unoPlayers[table.unoGamePlayerIndex] == id
+                : !Private<bool>("IsGameOver") && table.gamePlayers.Length > Private<int>("gamePlayerIndex") && table.gamePlayers[Private<int>("gamePlayerIndex")]?.ID == id;
+            lines.Add($"seat: {seat.Value.playerName}{(id == PhotonNetwork.player.ID ? " (you)" : "")} [{id}]"
+                + (table.unoPlayersCard.ContainsKey(id) ? $" {table.unoPlayersCard[id].Count} cards" : "") + (turn ? " <- turn" : "")
+                + (place >= 0 ? $" place {place + 1}" : "") + (seat.Value.rank > 0 ? $" rank {seat.Value.rank}" : ""));
         }
         GameObject top = Private<GameObject>("currentUnoCard");
         if (table.unoDiscardPile.Count > 0) lines.Add($"discard: {top?.name} (pile {table.unoDiscardPile.Count}, draw pile {table.unoCards.Count})");
         if (table.instantiatedUnoCards.Count > 0)
             lines.Add("hand: " + string.Join(", ", table.instantiatedUnoCards.OrderBy(c => c.Value.transform.position.x)
                 .Select(c => c.Key + ":" + Face(c.Key) + (table.playableUnoCards.Contains(c.Value) ? "*" : ""))));
+        if (table.playerCards.Count > 0) lines.Add("trick hand: " + string.Join(", ", table.playerCards.Select(c => c + ":" + table.gameCards[c].name)));
+        List<CardInfo> trick = Private<List<CardInfo>>("thrownCards");
+        if (trick != null && trick.Count > 0) lines.Add("trick: " + string.Join(", ", trick.Select(c => c.card.name + " by " + c.playerId)));
         lines.Add("open: " + string.Join(", ", typeof(PhotonManager).GetFields(BindingFlags.Instance | BindingFlags.Public)
-            .Where(f => !Shown.Contains(f.Name) && f.GetValue(table) is GameObject go && go.activeInHierarchy && go.GetComponent<Card>() == null).Select(f => f.Name)));
+            .Where(f => !Shown.Contains(f.Name) && f.GetValue(table) is GameObject go && go.activeInHierarchy && go.GetComponent<Card>() == null).Select(f => f.Name)
+            .Concat(new[] { table.drawView, table.lostView }.Where(t => t.gameObject.activeSelf).Select(t => t.name))));
         foreach (FieldInfo f in typeof(PhotonManager).GetFields(BindingFlags.Instance | BindingFlags.Public))
         {
             Text[] texts = f.GetValue(table) is Text t ? new[] { t } : f.GetValue(table) as Text[] ?? new Text[0];

@@ -512,6 +512,15 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 					userTouchedCard = cardCollider.gameObject;
 					unoCardOriginalPosition = userTouchedCard.transform.localPosition;
 					Debug.LogError(userTouchedCard.name);
+					// A card of the trick game stays selected for the DEAL button while it may be
+					// played.
+					if (instantiatedCards.Contains(userTouchedCard))
+					{
+						initialTouchPosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+						if (!IsInteractable(userTouchedCard))
+							userTouchedCard = null;
+						return;
+					}
 					// Only cards in playableUnoCards can be dragged. Tapping any other card in
 					// hand instead switches the hand between its circular and horizontal layouts.
 					foreach (GameObject playableUnoCard in playableUnoCards)

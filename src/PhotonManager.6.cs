@@ -222,6 +222,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 				if (LevelManager.getInstance().gameMode == LevelManager.GameMode.CREATE_ROOM)
 				{
 					playWithFriend.enabled = true;
+					Invoke("showStartButton", START_BUTTON_SHOW_TIME);
 				}
 
 			}

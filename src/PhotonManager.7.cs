@@ -977,6 +977,7 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
                     if (playerCards.Count <= 2 && playerCards.Count > 0 && gamePlayers.Length <= 2)
                     {
                         int[] suitsArray = getSuitsArray();
+                        PhotonNetwork.RaiseEvent(IS_DRAW, suitsArray, true, raiseEventOptions);
 
                     }
                     return;

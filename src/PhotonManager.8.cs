@@ -490,6 +490,10 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
             unoPlayerSelectedColor = Random.Range(0, 4);
             OnColorSelected();
         }
+        else if (isPlayerTurn && !IsGameOver)
+        {
+            doAutoMove();
+        }
     }
 
     public void Move()
