@@ -122,6 +122,50 @@ public class MultiTableTests : IDisposable
         Assert.True(after > before, show[0] + ": the discard pile went from " + before + " to " + after);
     }
 
+    static string Open(List<string> show) => TableProcess.Line(show, "open: ");
+
+    static string[] TrickHand(List<string> show) =>
+        TableProcess.Line(show, "trick hand: ").Replace("trick hand: ", "").Split(", ", StringSplitOptions.RemoveEmptyEntries);
+
+    [Fact]
+    public void TwoFriendsPlayTheTrickGameFromTheStartButtonToItsEnd()
+    {
+        TableProcess ann = Table("Ann", "--mode", "create", "--speed", "4");
+        string code = FriendRoomCode(ann);
+        TableProcess bob = Table("Bob", "--mode", "join", "--room", code, "--speed", "4");
+        WaitAll("wait 17", ann, bob);
+        Assert.Contains("startGameButton", Open(ann.Show()));
+        Assert.DoesNotContain("startGameButton", Open(bob.Show()));
+
+        ann.Send("press startGame");
+        WaitAll("wait 4", ann, bob);
+        TableProcess[] tables = { ann, bob };
+        List<string>[] shows = tables.Select(t => t.Show()).ToArray();
+        Assert.Empty(TrickHand(shows[0]).Intersect(TrickHand(shows[1])));
+        int leader = Array.FindIndex(shows, show => TrickHand(show).Any(card => card.StartsWith("0:")));
+        Assert.Contains("pushCardButton", Open(shows[leader]));
+        tables[leader].Send("press PushCard");
+        Assert.Contains("Choose a card", TableProcess.Line(tables[leader].Show(), "dealMessage"));
+
+        for (int round = 0; round < 200 && !shows.Any(show => Open(show).Contains("gameOverView") || Open(show).Contains("drawView")); round++)
+        {
+            for (int i = 0; i < tables.Length; i++)
+            {
+                if (!Open(shows[i]).Contains("pushCardButton")) continue;
+                string led = TableProcess.Line(shows[i], "trick: ").Replace("trick: ", "").Split(' ')[0];
+                string[] hand = TrickHand(shows[i]);
+                string card = hand.FirstOrDefault(c => led.Length > 0 && c.Contains(":" + led + " ")) ?? hand[0];
+                tables[i].Send("tap " + card.Split(':')[0]);
+                tables[i].Send("press PushCard");
+            }
+            WaitAll("wait 2", tables);
+            shows = tables.Select(t => t.Show()).ToArray();
+        }
+
+        Assert.All(shows, show => Assert.Matches("gameOverView|drawView", Open(show)));
+        Assert.True(Open(shows[0]).Contains("drawView") || Seats(shows[0]).Count(seat => seat.EndsWith("rank 1")) == 1, string.Join("\n", shows[0]));
+    }
+
     public void Dispose()
     {
         foreach (TableProcess table in tables) table.Dispose();
