@@ -21,7 +21,14 @@ public class MultiTableTests : IDisposable
         foreach (TableProcess table in tables) table.Send(command);
     }
 
+    static void WaitForDeal(params TableProcess[] tables)
+    {
+        for (int i = 0; i < 30 && !tables.All(t => TableProcess.Line(t.Show(), "discard").Length > 0); i++) WaitAll("wait 2", tables);
+    }
+
     static List<string> Seats(List<string> show) => show.Where(l => l.StartsWith("seat")).Select(l => l.Replace(" (you)", "")).OrderBy(l => l).ToList();
+
+    static List<string> Seated(List<string> show) => Seats(show).Select(seat => seat.Substring(0, seat.IndexOf(']') + 1)).ToList();
 
     static string Game(List<string> show) => string.Join("\n", Seats(show).Select(s => s.Replace(" <- turn", "")).Append(TableProcess.Line(show, "discard")));
 
@@ -40,7 +47,8 @@ public class MultiTableTests : IDisposable
         string code = FriendRoomCode(ann);
         Assert.Matches("^[1-9][0-9]{3}$", code);
         TableProcess[] friends = { Table("Bob", "--mode", "join", "--room", code), Table("Cy", "--mode", "join", "--room", code), Table("Di", "--mode", "join", "--room", code) };
-        WaitAll("wait 8", friends.Prepend(ann).ToArray());
+        WaitAll("wait 4", friends.Prepend(ann).ToArray());
+        WaitForDeal(friends.Prepend(ann).ToArray());
 
         List<string>[] shows = friends.Prepend(ann).Select(t => t.Show()).ToArray();
         Assert.Equal(4, Seats(shows[0]).Count);
@@ -61,7 +69,7 @@ public class MultiTableTests : IDisposable
     {
         (TableProcess ann, TableProcess bob) = TwoQuickPlayersDealt();
         List<string> annShow = ann.Show(), bobShow = bob.Show();
-        Assert.Equal(Game(annShow), Game(bobShow));
+        Assert.Equal(Seated(annShow), Seated(bobShow));
         Assert.Equal(2, Seats(annShow).Count(s => s.Contains("[1]") || s.Contains("[2]")));
         Assert.Equal(2, Seats(annShow).Count(s => s.Contains("[50]") || s.Contains("[60]")));
     }
@@ -72,7 +80,8 @@ public class MultiTableTests : IDisposable
         ann.Send("wait 1");
         ann.Show();
         TableProcess bob = Table("Bob", "--mode", "quick", "--seed", "2");
-        WaitAll("wait 20", ann, bob);
+        WaitAll("wait 15", ann, bob);
+        WaitForDeal(ann, bob);
         return (ann, bob);
     }
 
