@@ -136,4 +136,24 @@ public class PlayerMoveTests : TableFixture
         Assert.Equal("TIME OUT! SKIPPED", table.unoTextMessage.text);
         Assert.Empty(Engine.exceptions);
     }
+
+    [Theory]
+    [InlineData(Card.UnoCardValue.SKIP)]
+    [InlineData(Card.UnoCardValue.REVERSE)]
+    [InlineData(Card.UnoCardValue.DRAW_TWO)]
+    public void TheNextPlayerFollowsThePlayedCardsRule(Card.UnoCardValue value)
+    {
+        Start(seed: 8);
+        PlayUntil(() => MyTurn && HandCard(true, c => c.cardValue == value) >= 0);
+        int me = table.unoGamePlayerIndex, step = Private<bool>("isDirectionLeft") ? 1 : -1;
+        int next = table.unoPlayers[(me + step + 4) % 4], cards = Cards(next);
+
+        Table.Run("play " + HandCard(true, c => c.cardValue == value));
+        RunUntil(() => Turn != Me);
+        Engine.RunFor(0.3f);
+
+        int expected = value == Card.UnoCardValue.REVERSE ? me - step : me + 2 * step;
+        Assert.Equal(table.unoPlayers[(expected + 4) % 4], Turn);
+        Assert.Equal(value == Card.UnoCardValue.DRAW_TWO ? cards + 2 : cards, Cards(next));
+    }
 }
