@@ -65,7 +65,6 @@ public class PhotonPlayer
 public class Room
 {
     public string Name { get; internal set; }
-    public byte MaxPlayers { get; internal set; }
     internal readonly SortedDictionary<int, PhotonPlayer> players = new SortedDictionary<int, PhotonPlayer>();
     internal int masterId;
     bool visible, open;
@@ -87,7 +86,6 @@ public class Room
     internal Room(JsonNode info)
     {
         Name = (string)info["name"];
-        MaxPlayers = (byte)(int)info["max"];
         visible = (bool)info["visible"];
         open = (bool)info["open"];
         masterId = (int)info["master"];

@@ -43,8 +43,6 @@ namespace ExitGames.Client.Photon
                 case null: return new JsonObject { ["t"] = "null" };
                 case int i: return new JsonObject { ["t"] = "int", ["v"] = i };
                 case byte b: return new JsonObject { ["t"] = "byte", ["v"] = b };
-                case bool b: return new JsonObject { ["t"] = "bool", ["v"] = b };
-                case float f: return new JsonObject { ["t"] = "float", ["v"] = f };
                 case string s: return new JsonObject { ["t"] = "string", ["v"] = s };
                 case int[] a: return new JsonObject { ["t"] = "int[]", ["v"] = new JsonArray(a.Select(x => (JsonNode)x).ToArray()) };
                 case Hashtable h:
@@ -66,8 +64,6 @@ namespace ExitGames.Client.Photon
                 case "null": return null;
                 case "int": return (int)v;
                 case "byte": return (byte)v;
-                case "bool": return (bool)v;
-                case "float": return (float)v;
                 case "string": return (string)v;
                 case "int[]": return v.AsArray().Select(x => (int)x).ToArray();
                 case "hashtable":

@@ -164,7 +164,6 @@ namespace UnityEngine
     {
         public void Invoke(string methodName, float time) => Engine.Schedule(this, methodName, time, () => Engine.Call(this, methodName));
         public void CancelInvoke(string methodName) => Engine.Cancel(this, methodName);
-        public void CancelInvoke() => Engine.Cancel(this, null);
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.Start(this, routine);
     }
 

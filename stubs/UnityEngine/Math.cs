@@ -53,6 +53,5 @@ namespace UnityEngine
         public static void InitState(int seed) => generator = new System.Random(seed);
         /// <summary>The upper bound is excluded, as in the engine; an empty range gives min.</summary>
         public static int Range(int min, int max) => max <= min ? min : generator.Next(min, max);
-        public static float Range(float min, float max) => min + (float)generator.NextDouble() * (max - min);
     }
 }

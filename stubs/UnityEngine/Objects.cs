@@ -115,7 +115,6 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public string tag => gameObject.tag;
         public T GetComponent<T>() where T : Component => gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
         internal Component CopyFor() { Component c = (Component)MemberwiseClone(); c.destroyed = false; return c; }
