@@ -74,7 +74,7 @@ public class RelayServer
             }
         }
         catch (SocketException) { }
-        catch (ObjectDisposedException) { }
+        catch (InvalidOperationException) { }
     }
 
     void Serve(TcpClient client)
@@ -93,7 +93,7 @@ public class RelayServer
             }
         }
         catch (IOException) { }
-        catch (ObjectDisposedException) { }
+        catch (InvalidOperationException) { }
         lock (rooms) Leave(actor);
         client.Dispose();
     }
