@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -23,7 +22,6 @@ public class AudioManager
     public const string UNO = "uno";
 
     private static AudioManager instance;
-    public readonly HashSet<string> playing = new HashSet<string>();
 
     public static AudioManager getInstance()
     {
@@ -38,13 +36,12 @@ public class AudioManager
     {
         if (PlayerPrefs.GetInt("sound", 1) == 1)
         {
-            playing.Add(sound);
             Debug.Log("Sound " + sound);
         }
     }
 
     public void StopSound(string sound)
     {
-        playing.Remove(sound);
+        Debug.Log("Sound stopped " + sound);
     }
 }

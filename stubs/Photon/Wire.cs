@@ -44,7 +44,6 @@ namespace ExitGames.Client.Photon
                 case int i: return new JsonObject { ["t"] = "int", ["v"] = i };
                 case byte b: return new JsonObject { ["t"] = "byte", ["v"] = b };
                 case string s: return new JsonObject { ["t"] = "string", ["v"] = s };
-                case int[] a: return new JsonObject { ["t"] = "int[]", ["v"] = new JsonArray(a.Select(x => (JsonNode)x).ToArray()) };
                 case Hashtable h:
                     return new JsonObject { ["t"] = "hashtable", ["v"] = new JsonArray(h.Select(p => (JsonNode)new JsonArray(Encode(p.Key), Encode(p.Value))).ToArray()) };
             }
@@ -65,7 +64,6 @@ namespace ExitGames.Client.Photon
                 case "int": return (int)v;
                 case "byte": return (byte)v;
                 case "string": return (string)v;
-                case "int[]": return v.AsArray().Select(x => (int)x).ToArray();
                 case "hashtable":
                     Hashtable h = new Hashtable();
                     foreach (JsonNode pair in v.AsArray()) h[Decode(pair[0])] = Decode(pair[1]);

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's components, input, physics query, screen, player prefs and scenes.
-// Nothing is drawn or heard: the components keep the state that the table sets.
+// Nothing is drawn or heard: texts and images keep the state that the table sets.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,7 +16,6 @@ namespace UnityEngine
 
     public class Texture2D : Object
     {
-        public byte[] data;
         public int width, height;
     }
 
@@ -57,22 +56,18 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        public bool isPlaying;
-        public void Play() => isPlaying = true;
+        public void Play() { }
     }
 
     public class Animator : Behaviour
     {
-        public readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-        public string lastTrigger;
-        public void SetTrigger(string trigger) => lastTrigger = trigger;
-        public void SetBool(string parameter, bool value) => bools[parameter] = value;
+        public void SetTrigger(string trigger) { }
+        public void SetBool(string parameter, bool value) { }
     }
 
     public class ParticleSystem : Component
     {
-        public bool isPlaying;
-        public void Play() => isPlaying = true;
+        public void Play() { }
     }
 
     public static class Input
@@ -160,7 +155,7 @@ namespace UnityEngine
         internal void Write(string level, object message) { if (logEnabled) Console.Error.WriteLine(level + message); }
     }
 
-    /// <summary>Fetches a URL over HTTP; the texture holds the bytes received.</summary>
+    /// <summary>Fetches a URL over HTTP.</summary>
     public class WWW : CustomYieldInstruction
     {
         static readonly HttpClient client = new HttpClient();
@@ -170,7 +165,7 @@ namespace UnityEngine
 
         public override bool keepWaiting => !download.IsCompleted;
         public string error => download.IsFaulted ? download.Exception.GetBaseException().Message : null;
-        public Texture2D texture => new Texture2D { name = "download", data = download.Result, width = 100, height = 100 };
+        public Texture2D texture => new Texture2D { name = "download", width = 100, height = 100 };
     }
 }
 
