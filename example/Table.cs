@@ -26,6 +26,7 @@ public static class Table
         Engine.speed = float.Parse(Option("speed", "0"));
         Debug.unityLogger.logEnabled = Option("log", "off") == "on";
         Build(Option("mode", "quick"), Option("room", null), int.Parse(Option("bet", "100")), Option("name", "You"));
+        Engine.Step();
         string line;
         while ((line = Console.ReadLine()) != null)
         {

@@ -19,13 +19,27 @@ public class ConnectionTests : TableFixture
     }
 
     [Fact]
-    public void AFriendRoomBeforeItsDealConnectsAgainInsteadOfGivingUp()
+    public void ATableStartedWithNoServerShowsTheNoInternetPanel()
+    {
+        server.Stop();
+        Start(mode: "quick");
+        Engine.RunFor(1f);
+        Assert.True(table.noInternetPanel.activeSelf);
+    }
+
+    [Fact]
+    public void AFriendRoomBeforeItsDealConnectsAgainUntilTheServerIsBack()
     {
         Start(mode: "create");
         RunUntil(() => PhotonNetwork.room != null);
+        int port = server.Port;
         server.Stop();
         Engine.RunFor(1f);
+        Assert.False(PhotonNetwork.connected);
+        RelayServer restarted = new RelayServer(port);
+        RunUntil(() => table.roomJoinFailedPanel.activeSelf, 5f);
+        Assert.True(PhotonNetwork.connected);
         Assert.False(table.noInternetPanel.activeSelf);
-        Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(table.logTextView.text, "not connected").Count);
+        restarted.Stop();
     }
 }

@@ -129,6 +129,7 @@ public static class PhotonNetwork
         {
             tcp = null;
             Later(b => b.OnFailedToConnectToPhoton());
+            Later(b => b.OnDisconnectedFromPhoton());
             return false;
         }
         Later(b => b.OnConnectedToPhoton());
@@ -226,7 +227,7 @@ public static class PhotonNetwork
     /// <summary>Runs the callbacks waiting since the last frame, then the server's news in the order sent.</summary>
     internal static void Dispatch()
     {
-        while (callbacks.Count > 0)
+        for (int waiting = callbacks.Count; waiting > 0; waiting--)
         {
             Action<Photon.PunBehaviour> callback = callbacks.Dequeue();
             foreach (Photon.PunBehaviour b in Engine.All<Photon.PunBehaviour>()) Engine.Guard(() => callback(b));
