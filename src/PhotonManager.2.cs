@@ -273,9 +273,17 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
                 tempCard.transform.parent = gamePlayerInfos[unoPlayers[unoGamePlayerIndex]].unoCardContainer.transform;
                 RePositionOtherPlayerCards(unoPlayers[unoGamePlayerIndex], tempCard);
                 startAnimateCardFromDeckToOtherPlayer();
+                // A player's drawn wild waits here too, for KEEP_WILD_CARD or the played wild.
+                if (!IsPlayerBot(pId) && isWildCard(unoCardsViews[cardId].GetComponent<Card>())) {
+                    return;
+                }
                 resetPlayerHighlighter(pId);
                 handleExistingCard(currentUnoCard);
             }
+        }
+        else if (eventcode == KEEP_WILD_CARD) {
+            resetPlayerHighlighter((int)content);
+            handleExistingCard(currentUnoCard);
         }
         else if (eventcode == COLOR_CHOOSEN) {
             int[] tempList = (int[])content;

@@ -105,9 +105,9 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 
     public void KeepWildCard()
     {
-
-        resetPlayerHighlighter(lastPlayerId);
-        handleExistingCard(currentUnoCard);
+        RaiseEventOptions options = new RaiseEventOptions();
+        options.Receivers = ReceiverGroup.All;
+        PhotonNetwork.RaiseEvent(KEEP_WILD_CARD, lastPlayerId, true, options);
 
         wildCardConfirmPanel.SetActive(false);
         // The stored position must be restored before wilcardCard is cleared on the next line.

@@ -465,8 +465,8 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 
     /// <summary>
     /// On timeout the local turn is cleared and the hand collapsed before everyone is told whose
-    /// turn ended. An open challenge is answered yes, and an open colour picker gets a random colour
-    /// 0..3.
+    /// turn ended. An open challenge is answered yes, an open colour picker gets a random colour
+    /// 0..3, and a drawn wild left open is kept.
     /// </summary>
     public void OnTurnTimeEnds(int turn)
     {
@@ -489,6 +489,10 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         {
             unoPlayerSelectedColor = Random.Range(0, 4);
             OnColorSelected();
+        }
+        else if (wildCardConfirmPanel.activeSelf && !IsGameOver)
+        {
+            KeepWildCard();
         }
         else if (isPlayerTurn && !IsGameOver)
         {

@@ -20,7 +20,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 
     /// <summary>
     /// Custom event codes sent through Photon must stay below 200, because higher codes are
-    /// reserved by Photon. Every client must use the same numbers. The 21-50 and 100-112 groups
+    /// reserved by Photon. Every client must use the same numbers. The 21-51 and 100-112 groups
     /// must not overlap.
     /// </summary>
     private const int SYCH_GAME_PLAYERS_ARRAY = 100;
@@ -66,6 +66,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
     private const int PLAYER_TURN_ENDS = 48;
     private const int SEND_UNO_MESSAGE = 49;
     private const int SYNCH_MAX_PLAYERS = 50;
+    private const int KEEP_WILD_CARD = 51;
 
     private string _gameVersion = "uno_friends";
 

@@ -131,6 +131,34 @@ public class MultiTableTests : IDisposable
         Assert.True(after > before, show[0] + ": the discard pile went from " + before + " to " + after);
     }
 
+    [Theory]
+    [InlineData("press KeepWildCard")]
+    [InlineData("press MoveWildCard\npress OnGreenColorSelected")]
+    public void AWildDrawnByAPlayerWhoIsNotTheMasterIsAnsweredOnEveryTable(string answer)
+    {
+        (TableProcess ann, TableProcess bob) = TwoQuickPlayersDealt();
+        List<string> bobShow = bob.Show();
+        for (int i = 0; i < 120 && !Open(bobShow).Contains("wildCardConfirmPanel"); i++)
+        {
+            foreach ((TableProcess table, List<string> show) in new[] { (ann, ann.Show()), (bob, bobShow) })
+            {
+                if (Open(show).Contains("wildCardConfirmPanel")) table.Send("press KeepWildCard");
+                else if (show.Any(line => line.Contains("(you)") && line.EndsWith("<- turn"))) table.Send("deck");
+            }
+            WaitAll("wait 1", ann, bob);
+            bobShow = bob.Show();
+        }
+        Assert.Contains("wildCardConfirmPanel", Open(bobShow));
+        Assert.Contains(Seats(ann.Show()), seat => seat.StartsWith("seat: Bob ") && seat.EndsWith("<- turn"));
+
+        bob.Send(answer);
+        WaitAll("wait 1", ann, bob);
+        List<string> annShow = ann.Show();
+        bobShow = bob.Show();
+        Assert.Equal(Seats(annShow).Append(TableProcess.Line(annShow, "discard")), Seats(bobShow).Append(TableProcess.Line(bobShow, "discard")));
+        Assert.Contains(Seats(annShow), seat => !seat.StartsWith("seat: Bob ") && seat.EndsWith("<- turn"));
+    }
+
     static string Open(List<string> show) => TableProcess.Line(show, "open: ");
 
     static string[] TrickHand(List<string> show) =>

@@ -69,18 +69,19 @@ public class PlayerMoveTests : TableFixture
     [Theory]
     [InlineData(26, "MoveWildCard")]
     [InlineData(31, "KeepWildCard")]
-    public void ADrawnWildIsPlayedOrKept(int seed, string button)
+    [InlineData(31, null)]
+    public void ADrawnWildIsPlayedOrKeptOrKeptWhenTheTurnTimesOut(int seed, string button)
     {
         Start(seed: seed);
         PlayUntil(() => table.wildCardConfirmPanel.activeSelf);
         int wild = table.unoPlayersCard[Me].Last(id => IsWild(table.unoCardsViews[id].GetComponent<Card>()));
-        Table.Run("press " + button);
+        if (button != null) Table.Run("press " + button);
         if (button == "MoveWildCard") Table.Run("press OnGreenColorSelected");
-        RunUntil(() => Turn != Me);
+        RunUntil(() => Turn != Me, 61f);
         Engine.RunFor(1f);
 
-        Assert.Equal(button == "KeepWildCard", table.instantiatedUnoCards.ContainsKey(wild));
-        Assert.Equal(button == "KeepWildCard", table.unoPlayersCard[Me].Contains(wild));
+        Assert.Equal(button != "MoveWildCard", table.instantiatedUnoCards.ContainsKey(wild));
+        Assert.Equal(button != "MoveWildCard", table.unoPlayersCard[Me].Contains(wild));
         if (button == "MoveWildCard") Assert.Equal(Card.UnoCardColor.GREEN, Top.cardColor);
     }
 
