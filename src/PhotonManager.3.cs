@@ -645,10 +645,10 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
                         drawnCardDestination = new Vector3(startX, startY, zOffset);
                         startX += xOffset;
                         startX = (float)Math.Round(startX, 2);
-                        startAngle -= 5;
                         UnoCardTransform transform = new UnoCardTransform();
                         transform.position = drawnCardDestination;
                         transform.rotation = Quaternion.Euler(0, 0, startAngle);
+                        startAngle -= 5;
                         drawnCards.Add(drawnCardObject, transform);//indirect transform in animation
                         zOffset--;
                         i++;

@@ -305,6 +305,9 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 			else
 			{
 				userTouchedCard.transform.localPosition = unoCardOriginalPosition;
+				// An UNO card snapped back is let go; a card of the trick game stays selected.
+				if (!instantiatedCards.Contains(userTouchedCard))
+					userTouchedCard = null;
 			}
 		}
 		// Each animation is stopped in the frame after its elapsed time passes its end time, and

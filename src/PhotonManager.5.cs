@@ -529,9 +529,9 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks {
 			unoCards.Add (cardIndex);
 		}
 		unoDiscardPile.Clear ();
-		for (int i = 0; i < unoCards.Count / 2; i++) {
-			int ran1 = UnityEngine.Random.Range(0,unoCards.Count) ;
-			int ran2 = UnityEngine.Random.Range(0,unoCards.Count) ;
+		for (int i = unoCards.Count - 1; i > 0; i--) {
+			int ran1 = i;
+			int ran2 = UnityEngine.Random.Range(0,i + 1) ;
 			int t = unoCards[ran1];
 			unoCards[ran1] = unoCards[ran2];
 			unoCards[ran2] = t;
@@ -778,9 +778,9 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks {
 	#endregion
 	public void shuffleUnoCards(List<int> deck)
 	{
-		for (int i = 0; i < deck.Count/2; i++) {
-			int ran1 = UnityEngine.Random.Range(0,deck.Count) ;
-			int ran2 = UnityEngine.Random.Range(0,deck.Count) ;
+		for (int i = deck.Count - 1; i > 0; i--) {
+			int ran1 = i;
+			int ran2 = UnityEngine.Random.Range(0,i + 1) ;
 			int h = deck[ran1];
 			deck[ran1] = deck[ran2];
 			deck[ran2] = h;

@@ -392,7 +392,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 
 			if (shouldIndiateLeftPlayer)
 			{
-				gamePlayerInfos[otherPlayer.ID].disconnectUI.SetActive(true);
+				info.disconnectUI.SetActive(true);
 			}
 
 			//if it was left players turn
@@ -463,7 +463,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 		bool isPlayerExist = false;
 		for (int i = 0; i < gamePlayers.Length; i++)
 		{
-			Debug.LogError("comparing " + gamePlayers[i].ID);
+			Debug.LogError("comparing " + gamePlayers[i]?.ID);
 			if (gamePlayers[i] != null)
 			{
 				if (gamePlayers[i].ID == otherPlayer.ID)

@@ -458,7 +458,7 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
             logTextView.text = (logTextView.text + "Player Turn: " + isPlayerTurn);
             if (num1 == gamePlayerIndex)
             {
-                gamePlayerIndex = gamePlayerIndex % (PhotonNetwork.room.PlayerCount - 1);
+                gamePlayerIndex = gamePlayerIndex % gamePlayers.Length;
                 if (isPlayerTurn)
                 {
 

@@ -590,7 +590,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
                 // the start of the last run of consecutive indices.
                 if (foundBigSize)
                 {
-                    if ((bigCard - card) > 1)
+                    if ((card - bigCard) > 1)
                     {
                         smallCard = card;
                     }

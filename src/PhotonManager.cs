@@ -590,7 +590,6 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
             this.logTextView.text += "\n not connected ";
             Debug.LogError("Connecting Photon server");
             PhotonNetwork.ConnectUsingSettings(_gameVersion);
-            PhotonHandler.StopFallbackSendAckThread();
             
         }
     }

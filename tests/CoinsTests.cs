@@ -16,9 +16,9 @@ public class CoinsTests : TableFixture
     int Xp => PlayerPrefs.GetInt("xp", 0);
 
     [Theory]
-    [InlineData(22, true, 200, 100)]
+    [InlineData(7, true, 200, 100)]
     [InlineData(15, true, 100, 60)]
-    [InlineData(1, false, 50, 30)]
+    [InlineData(2, false, 50, 30)]
     [InlineData(3, false, 0, 10)]
     public void EachPlaceIsPaidItsCoinsAndXpAfterTheBet(int seed, bool play, int coins, int xp)
     {
@@ -70,7 +70,7 @@ public class CoinsTests : TableFixture
     [Fact]
     public void TheWinnerDoublesTheCoinsAndLeavingShowsTheInterstitial()
     {
-        PlayToGameOver(22, true);
+        PlayToGameOver(7, true);
         Assert.True(table.doubleCoinsUI.activeInHierarchy);
         int interstitials = AdNetwork.interstitialsShown;
         Table.Run("press DoubleRewardCoins");

@@ -22,6 +22,19 @@ public class PlayerMoveTests : TableFixture
         Assert.NotEqual(circular, Private<bool>("isCircular"));
         Assert.Equal(Me, Turn);
 
+        Table.Run("tap " + playable);
+        Vector3 empty = new Vector3(2.5f, -1.5f, 0f);
+        Assert.Null(Physics2D.OverlapPoint(empty));
+        for (int i = 0; i <= 10; i++)
+        {
+            Input.SetMouse(true, empty + new Vector3(0f, i * 0.15f, 0f));
+            Engine.Step();
+        }
+        Input.SetMouse(false, empty);
+        Engine.Step();
+        Assert.Contains(playable, table.instantiatedUnoCards.Keys);
+        Assert.Equal(Me, Turn);
+
         Table.Run("play " + playable);
         RunUntil(() => Turn != Me);
         Assert.Equal(playable, table.unoDiscardPile.Last());
@@ -32,7 +45,7 @@ public class PlayerMoveTests : TableFixture
     [Fact]
     public void TheDeckDrawsOnlyOnYourTurnAndPlaysAMatchingCardAtOnce()
     {
-        Start(seed: 3);
+        Start(seed: 6);
         RunUntil(() => table.unoDiscardPile.Count > 0 && Turn != Me);
         int hand = Cards(Me);
         Table.Run("deck");
@@ -67,9 +80,9 @@ public class PlayerMoveTests : TableFixture
     }
 
     [Theory]
-    [InlineData(26, "MoveWildCard")]
-    [InlineData(31, "KeepWildCard")]
-    [InlineData(31, null)]
+    [InlineData(2, "MoveWildCard")]
+    [InlineData(10, "KeepWildCard")]
+    [InlineData(10, null)]
     public void ADrawnWildIsPlayedOrKeptOrKeptWhenTheTurnTimesOut(int seed, string button)
     {
         Start(seed: seed);
@@ -110,7 +123,7 @@ public class PlayerMoveTests : TableFixture
     [InlineData(false)]
     public void UnoSaidAtTwoCardsSparesTheFineThatAnUndeclaredLastCardGets(bool sayUno)
     {
-        Start(seed: 3);
+        Start(seed: 7);
         PlayUntil(() => MyTurn && Cards(Me) == 2 && HandCard(true, c => !IsWild(c)) >= 0);
         Assert.True(table.unoButton.activeSelf);
         if (sayUno) Table.Run("press SayUNOClicked");

@@ -34,4 +34,13 @@ public class QuickPlayTests : TableFixture
         Assert.Equal(10000 - 100 + rewards[myPlace], PlayerPrefs.GetInt("coins", 10000));
         Assert.Empty(Engine.exceptions);
     }
+
+    [Fact]
+    public void AShuffledDeckKeepsHardlyAnyCardInItsPlace()
+    {
+        Start(seed: 3);
+        List<int> deck = Enumerable.Range(0, 108).ToList();
+        table.shuffleUnoCards(deck);
+        Assert.True(deck.Where((card, i) => card == i).Count() < 8, string.Join(", ", deck));
+    }
 }

@@ -283,8 +283,6 @@ public static class PhotonNetwork
 /// <summary>Keeps the connection serviced: one dispatch a frame.</summary>
 public class PhotonHandler : MonoBehaviour
 {
-    public static void StopFallbackSendAckThread() { }
-
     void Update() => PhotonNetwork.Dispatch();
 }
 
