@@ -24,22 +24,22 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         if (unoPlayers.Count == 4)
             return;
 
-        int avater = 0;
+        int botId = 0;
 
         if (unoPlayers.Count == 1)
         {
-            unoPlayers.Add(avater = 40);
+            unoPlayers.Add(botId = BOT_PLAYER_2_ID);
         }
         else if (unoPlayers.Count == 2)
         {
-            unoPlayers.Add(avater = 50);
+            unoPlayers.Add(botId = BOT_PLAYER_3_ID);
         }
         else if (unoPlayers.Count == 3)
         {
-            unoPlayers.Add(avater = BOT_PLAYER_4_ID);
+            unoPlayers.Add(botId = BOT_PLAYER_4_ID);
         }
         OfflinePlayerAdded = true;
-        var content = new int[] { PhotonNetwork.player.ID, avater, avatar.getBotIndex() };
+        var content = new int[] { PhotonNetwork.player.ID, botId, avatar.getBotIndex() };
         RaiseEventOptions raiseEventOptions = new RaiseEventOptions { Receivers = ReceiverGroup.All };
         PhotonNetwork.RaiseEvent(OFFLINE_PLAYER_JOINED, content, true, raiseEventOptions);
 
@@ -107,8 +107,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 
     public override void OnDisconnectedFromPhoton()
     {
-        Debug.LogError("OnDisconnectedFromPhoton")
-        ;
+        Debug.LogError("OnDisconnectedFromPhoton");
         // Before the game starts in create-room mode the client reconnects. Otherwise the tick is
         // stopped and the player is sent to the no-internet panel.
         if (!IsGameStarted && LevelManager.getInstance().gameMode == LevelManager.GameMode.CREATE_ROOM)
@@ -223,16 +222,16 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         if (PhotonNetwork.isMasterClient)
         {
             RaiseEventOptions raiseEventOptions = new RaiseEventOptions { Receivers = ReceiverGroup.All };
-            int index = 0;
+            int playerCount = 0;
             // Valid entries are counted anywhere in the array but copied from the front, so they
             // must already sit at the start.
             for (int i = 0; i < gamePlayers.Length; i++)
             {
                 if (gamePlayers[i] != null && gamePlayers[i].ID != 0)
-                    index++;
+                    playerCount++;
             }
-            GamePlayer[] tempPlayers = new GamePlayer[index];
-            for (int i = 0; i < index; i++)
+            GamePlayer[] tempPlayers = new GamePlayer[playerCount];
+            for (int i = 0; i < playerCount; i++)
             {
                 tempPlayers[i] = gamePlayers[i];
             }
@@ -479,7 +478,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
             MoveUserCardsDownAndCircular();
             startCircularToHorizontalAnimation();
             RaiseEventOptions raiseEventOptions = new RaiseEventOptions { Receivers = ReceiverGroup.All };
-            PhotonNetwork.RaiseEvent(PLAYER_TURN_ENDS, (object)unoPlayers[unoGamePlayerIndex], true, raiseEventOptions);
+            PhotonNetwork.RaiseEvent(PLAYER_TURN_ENDS, unoPlayers[unoGamePlayerIndex], true, raiseEventOptions);
         }
         else if (challengePanel.activeSelf && !IsGameOver)
         {
@@ -575,12 +574,12 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 
         foreach (int card in playerCards)
         {
-            Card temp = gameCards[card].GetComponent<Card>();
-            if (temp.suit == thrownCard.suit)
+            Card playCard = gameCards[card].GetComponent<Card>();
+            if (playCard.suit == thrownCard.suit)
             {
                 // If the memory still marks the led suit true, the first matching card in list
                 // order goes out at once and no low/high search runs.
-                if (playerMemory[temp.suit])
+                if (playerMemory[playCard.suit])
                 {
                     return card;
                 }
@@ -604,7 +603,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 
                 // diffCard keeps the first same-suit index that falls below the thrown card's
                 // value, and it takes priority over smallCard.
-                if (bigCard < (int)thrownCard.value && diffCard == -1)
+                if (bigCard < thrownCard.value && diffCard == -1)
                 {
                     diffCard = bigCard;
                 }
@@ -640,18 +639,18 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         // overall.
         foreach (int card in playerCards)
         {
-            Card temp = gameCards[card].GetComponent<Card>();
-            if (!playerMemory[temp.suit])
+            Card playCard = gameCards[card].GetComponent<Card>();
+            if (!playerMemory[playCard.suit])
             {
                 if (maxCard == null)
                 {
                     maxCardIndex = card;
-                    maxCard = temp;
+                    maxCard = playCard;
                 }
-                else if ((int)maxCard.value < (int)temp.value)
+                else if (maxCard.value < playCard.value)
                 {
                     maxCardIndex = card;
-                    maxCard = temp;
+                    maxCard = playCard;
                 }
             }
         }
@@ -663,16 +662,16 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 
         foreach (int card in playerCards)
         {
-            Card temp = gameCards[card].GetComponent<Card>();
+            Card playCard = gameCards[card].GetComponent<Card>();
             if (maxCard == null)
             {
                 maxCardIndex = card;
-                maxCard = temp;
+                maxCard = playCard;
             }
-            else if ((int)maxCard.value < (int)temp.value)
+            else if (maxCard.value < playCard.value)
             {
                 maxCardIndex = card;
-                maxCard = temp;
+                maxCard = playCard;
             }
         }
         // Stays 0 for an empty hand.
@@ -760,22 +759,22 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 
         foreach (int card in playerCards)
         {
-            Card temp = gameCards[card].GetComponent<Card>();
-            if (temp.suit == Card.Suit.SPADE && memory.memory[0] == 1)
+            Card playCard = gameCards[card].GetComponent<Card>();
+            if (playCard.suit == Card.Suit.SPADE && memory.memory[0] == 1)
             {
-                memoryCount[0] += (int)temp.value;
+                memoryCount[0] += playCard.value;
             }
-            else if (temp.suit == Card.Suit.DIAMOND && memory.memory[1] == 1)
+            else if (playCard.suit == Card.Suit.DIAMOND && memory.memory[1] == 1)
             {
-                memoryCount[1] += (int)temp.value;
+                memoryCount[1] += playCard.value;
             }
-            else if (temp.suit == Card.Suit.HEART && memory.memory[2] == 1)
+            else if (playCard.suit == Card.Suit.HEART && memory.memory[2] == 1)
             {
-                memoryCount[2] += (int)temp.value;
+                memoryCount[2] += playCard.value;
             }
-            else if (temp.suit == Card.Suit.CLUB && memory.memory[3] == 1)
+            else if (playCard.suit == Card.Suit.CLUB && memory.memory[3] == 1)
             {
-                memoryCount[3] += (int)temp.value;
+                memoryCount[3] += playCard.value;
             }
         }
 
@@ -812,8 +811,8 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         // it.
         foreach (int card in playerCards)
         {
-            Card temp = gameCards[card].GetComponent<Card>();
-            if (temp.suit == suitType)
+            Card playCard = gameCards[card].GetComponent<Card>();
+            if (playCard.suit == suitType)
             {
                 return card;
             }
@@ -844,27 +843,27 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         Debug.LogError("Mem:" + text);
         foreach (int card in playerCards)
         {
-            Card temp = gameCards[card].GetComponent<Card>();
-            if (temp.suit == Card.Suit.SPADE)
+            Card playCard = gameCards[card].GetComponent<Card>();
+            if (playCard.suit == Card.Suit.SPADE)
             {
                 if (memory.memory[0] == 1)
                 {
                     if (memoryCount[0] == 999)
                         memoryCount[0] = 0;
-                    memoryCount[0] += (int)temp.value;
+                    memoryCount[0] += playCard.value;
                 }
                 else
                 {
                     memoryCount[0] = 999;
                 }
             }
-            else if (temp.suit == Card.Suit.DIAMOND)
+            else if (playCard.suit == Card.Suit.DIAMOND)
             {
                 if (memory.memory[1] == 1)
                 {
                     if (memoryCount[1] == 999)
                         memoryCount[1] = 0;
-                    memoryCount[1] += (int)temp.value;
+                    memoryCount[1] += playCard.value;
                 }
                 else
                 {
@@ -872,26 +871,26 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
                 }
 
             }
-            else if (temp.suit == Card.Suit.HEART)
+            else if (playCard.suit == Card.Suit.HEART)
             {
                 if (memory.memory[2] == 1)
                 {
                     if (memoryCount[2] == 999)
                         memoryCount[2] = 0;
-                    memoryCount[2] += (int)temp.value;
+                    memoryCount[2] += playCard.value;
                 }
                 else
                 {
                     memoryCount[2] = 999;
                 }
             }
-            else if (temp.suit == Card.Suit.CLUB)
+            else if (playCard.suit == Card.Suit.CLUB)
             {
                 if (memory.memory[3] == 1)
                 {
                     if (memoryCount[3] == 999)
                         memoryCount[3] = 0;
-                    memoryCount[3] += (int)temp.value;
+                    memoryCount[3] += playCard.value;
                 }
                 else
                 {
@@ -938,8 +937,8 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         int returnCard = 0;
         foreach (int card in playerCards)
         {
-            Card temp = gameCards[card].GetComponent<Card>();
-            if (temp.suit == suitType)
+            Card playCard = gameCards[card].GetComponent<Card>();
+            if (playCard.suit == suitType)
             {
                 returnCard = card;
             }
@@ -996,20 +995,20 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         memory[0] = memory[1] = memory[2] = memory[3] = 0;
         foreach (int card in playerCards)
         {
-            Card temp = gameCards[card].GetComponent<Card>();
-            if (temp.suit == Card.Suit.SPADE)
+            Card playCard = gameCards[card].GetComponent<Card>();
+            if (playCard.suit == Card.Suit.SPADE)
             {
                 memory[0] = 1;
             }
-            else if (temp.suit == Card.Suit.DIAMOND)
+            else if (playCard.suit == Card.Suit.DIAMOND)
             {
                 memory[1] = 1;
             }
-            else if (temp.suit == Card.Suit.HEART)
+            else if (playCard.suit == Card.Suit.HEART)
             {
                 memory[2] = 1;
             }
-            else if (temp.suit == Card.Suit.CLUB)
+            else if (playCard.suit == Card.Suit.CLUB)
             {
                 memory[3] = 1;
             }
@@ -1175,11 +1174,11 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
             Card card = gameObject.GetComponent<Card>();
             if (card.value < pushedCard.value)
             {
-                Vector3 temp = gameObject.transform.localPosition;
-                temp.y = temp.y - CARD_VERTICAL_OFFSET;
-                if (temp.y < 0)
-                    temp.y = 0;
-                gameObject.transform.localPosition = temp;
+                Vector3 position = gameObject.transform.localPosition;
+                position.y = position.y - CARD_VERTICAL_OFFSET;
+                if (position.y < 0)
+                    position.y = 0;
+                gameObject.transform.localPosition = position;
             }
         }
     }
@@ -1228,8 +1227,8 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         int index = 99;
         foreach (int playerCard in playerCards)
         {
-            Card temp = gameCards[playerCard].GetComponent<Card>();
-            if (temp.suit == card.suit)
+            Card playCard = gameCards[playerCard].GetComponent<Card>();
+            if (playCard.suit == card.suit)
             {
                 if (index > playerCard)
                 {
@@ -1246,8 +1245,8 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
     {
         foreach (GameObject instantiatedCard in instantiatedCards)
         {
-            Card temp = instantiatedCard.GetComponent<Card>();
-            if (temp.suit == card.suit && temp.value == card.value)
+            Card playCard = instantiatedCard.GetComponent<Card>();
+            if (playCard.suit == card.suit && playCard.value == card.value)
             {
                 return instantiatedCard;
             }
@@ -1309,9 +1308,9 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
             }
         }
 
-        int slubbdeCount = Mathf.Max(spadeCount, clubCount);
-        int dheartCount = Mathf.Max(diamondCount, heartCount);
-        int finalMax = Mathf.Max(slubbdeCount, dheartCount);
+        int spadeClubCount = Mathf.Max(spadeCount, clubCount);
+        int diamondHeartCount = Mathf.Max(diamondCount, heartCount);
+        int finalMax = Mathf.Max(spadeClubCount, diamondHeartCount);
 
         if (finalMax == spadeCount)
         {

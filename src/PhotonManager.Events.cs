@@ -20,20 +20,19 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
 
         else if (eventcode == SYCH_GAME_PLAYERS_ARRAY)
         {
-            PhotonPlayer photonPlayer = PhotonPlayer.Find(senderid);
             logTextView.text += "SYCH_GAME_PLAYERS ";
             gamePlayers = (GamePlayer[])content;
-            foreach (GamePlayer gamePlayer1 in gamePlayers)
+            foreach (GamePlayer gamePlayer in gamePlayers)
             {
-                logTextView.text = (logTextView.text + gamePlayer1.ID + ", ");
-                Debug.LogError((object)(gamePlayer1.ID + ", "));
+                logTextView.text += gamePlayer.ID + ", ";
+                Debug.LogError(gamePlayer.ID + ", ");
             }
         }
 
 
         else if (eventcode == SEND_PLAYER_CARDS)
         {
-            logData((string)"SEND_PLAYER_CARDS");
+            logData("SEND_PLAYER_CARDS");
             int[] cards = (int[])content;
             foreach (int card in cards)
             {
@@ -42,15 +41,15 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
                     continue;
                 }
 
-                playerCards.Add((int)card);
+                playerCards.Add(card);
             }
             playerCards.Sort();
             if (isOfflineMode)
             {
                 player2.Sort();
-                Debug.LogError((object)("P2:" + (object)player2));
+                Debug.LogError("P2:" + player2);
                 player3.Sort();
-                Debug.LogError((object)("P3:" + (object)player3));
+                Debug.LogError("P3:" + player3);
             }
             StartCoroutine(distributeCards());
         }
@@ -62,7 +61,7 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
                 return;
             }
 
-            logData((string)"PUSH_CARD");
+            logData("PUSH_CARD");
             int playerId = (int)content;
             if (!hasPlayerInfo(playerId))
             {
@@ -75,7 +74,7 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
 
 
                 AudioManager.getInstance().PlaySound(AudioManager.PLAY_PLAYER_TURN);
-                bool vibrate = PlayerPrefs.GetInt("vibrate", 1) == 1 ? true : false;
+                bool vibrate = PlayerPrefs.GetInt("vibrate", 1) == 1;
                 if (vibrate)
                 {
                     Handheld.Vibrate();
@@ -138,7 +137,7 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
         else if (eventcode == HIT_PLAYER)
         {
 
-            logData((string)"HIT_PLAYER");
+            logData("HIT_PLAYER");
             int[] results = (int[])content;
             if (results == null || results.Length == 0)
             {
@@ -156,12 +155,12 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
                 foreach (CardInfo cardInfo in thrownCards)
                 {
                     int suitIndex = getCardIndexFromPlayingCards(cardInfo.card.GetComponent<Card>());
-                    int num = suitIndex - (suitIndex / 13) * 13;
+                    int rank = suitIndex - (suitIndex / 13) * 13;
                     GameObject container = getCardContainer(cardInfo.card.GetComponent<Card>());
                     cardInfo.card.transform.parent = container.transform;
                     playerCards.Add(suitIndex);
                     instantiatedCards.Add(cardInfo.card);
-                    reorderCards(cardInfo.card, container, num);
+                    reorderCards(cardInfo.card, container, rank);
                     shouldDestroyCard = false;
                 }
                 startLocalHitCardAnimation();
@@ -187,7 +186,7 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
                     for (int index = 1; index < results.Length; index++)
                     {
 
-                        cards.Add((int)results[index]);
+                        cards.Add(results[index]);
                     }
                     cards.Sort();
                 }
@@ -199,7 +198,7 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
         {
             isAnybodyAlreadyFinished = false;
             int playerid = (int)content;
-            logTextView.text = (logTextView.text + "\nROUND_COMPLETE " + playerid);
+            logTextView.text += "\nROUND_COMPLETE " + playerid;
             userTouchedCard = null;
 
 
@@ -241,16 +240,16 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
                     player2Finished = true;
                     if (gamePlayers.Length == 2)
                     {
-                        int num = gamePlayers[0].ID == offlinePlayers[0].ID ? gamePlayers[1].ID : gamePlayers[0].ID;
-                        int num1 = offlinePlayers[0].ID;
-                        int[] v = new int[] { num1, num };
-                        OnEvent(GAME_OVER, v, num1);
+                        int lastPlayerId = gamePlayers[0].ID == offlinePlayers[0].ID ? gamePlayers[1].ID : gamePlayers[0].ID;
+                        int winnerId = offlinePlayers[0].ID;
+                        int[] results = new int[] { winnerId, lastPlayerId };
+                        OnEvent(GAME_OVER, results, winnerId);
 
                     }
                     else
                     {
 
-                        OnEvent(108, offlinePlayers[0].ID, offlinePlayers[0].ID);
+                        OnEvent(PLAYER_FINISHED_FIRST, offlinePlayers[0].ID, offlinePlayers[0].ID);
                     }
                 }
                 if (player3.Count == 0 && !player3Finished)
@@ -258,16 +257,16 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
                     player3Finished = true;
                     if (gamePlayers.Length == 2)
                     {
-                        int num = gamePlayers[0].ID == offlinePlayers[1].ID ? gamePlayers[1].ID : gamePlayers[0].ID;
-                        int num1 = offlinePlayers[1].ID;
-                        int[] v = new int[] { num1, num };
-                        OnEvent(GAME_OVER, v, num1);
+                        int lastPlayerId = gamePlayers[0].ID == offlinePlayers[1].ID ? gamePlayers[1].ID : gamePlayers[0].ID;
+                        int winnerId = offlinePlayers[1].ID;
+                        int[] results = new int[] { winnerId, lastPlayerId };
+                        OnEvent(GAME_OVER, results, winnerId);
                     }
                     else
                     {
 
 
-                        OnEvent(108, offlinePlayers[1].ID, offlinePlayers[1].ID);
+                        OnEvent(PLAYER_FINISHED_FIRST, offlinePlayers[1].ID, offlinePlayers[1].ID);
                     }
                 }
             }
@@ -294,19 +293,19 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
 
                         rewardPlayer((int)LevelManager.getInstance().gameBet * 2);
                     }
-                    int num = gamePlayers[0].ID == PhotonNetwork.player.ID ? gamePlayers[1].ID : gamePlayers[0].ID;
-                    int num1 = PhotonNetwork.player.ID;
-                    int[] v = new int[] { num1, num };
+                    int lastPlayerId = gamePlayers[0].ID == PhotonNetwork.player.ID ? gamePlayers[1].ID : gamePlayers[0].ID;
+                    int winnerId = PhotonNetwork.player.ID;
+                    int[] results = new int[] { winnerId, lastPlayerId };
 
                     pushCardButton.gameObject.SetActive(false);
-                    PhotonNetwork.RaiseEvent(GAME_OVER, v, true, raiseEventOptions);
+                    PhotonNetwork.RaiseEvent(GAME_OVER, results, true, raiseEventOptions);
 
                 }
                 else
                 {
                     RaiseEventOptions raiseEventOptions = new RaiseEventOptions();
                     raiseEventOptions.Receivers = ReceiverGroup.All;
-                    PhotonNetwork.RaiseEvent(108, PhotonNetwork.player.ID, true, raiseEventOptions);
+                    PhotonNetwork.RaiseEvent(PLAYER_FINISHED_FIRST, PhotonNetwork.player.ID, true, raiseEventOptions);
                     rewardPlayer((int)LevelManager.getInstance().gameBet * 2);
 
                     Invoke("ShowContinueDialog", 2);
@@ -398,28 +397,28 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
             showGameOver();
 
         }
-        else if (eventcode == 108)
+        else if (eventcode == PLAYER_FINISHED_FIRST)
         {
 
             logTextView.text += "\nPLAYER_FINISHED_FIRST ";
-            int num1 = 0;
-            int num2 = (int)content;
-            firstFinishedPlayer = num2;
-            setPlayerRank(num2);
+            int finishedIndex = 0;
+            int finishedPlayerId = (int)content;
+            firstFinishedPlayer = finishedPlayerId;
+            setPlayerRank(finishedPlayerId);
             for (int i = 0; i < gamePlayers.Length; i++)
             {
-                if (gamePlayers[i].ID == num2)
+                if (gamePlayers[i].ID == finishedPlayerId)
                 {
-                    num1 = i;
+                    finishedIndex = i;
                 }
             }
 
-            if (hasPlayerInfo(num2) && gamePlayerInfos[num2] != null)
+            if (hasPlayerInfo(finishedPlayerId) && gamePlayerInfos[finishedPlayerId] != null)
             {
-                Instantiate(cracker, gamePlayerInfos[num2].playerLocation, Quaternion.identity);
+                Instantiate(cracker, gamePlayerInfos[finishedPlayerId].playerLocation, Quaternion.identity);
 
-                gamePlayerInfos[num2].medalUI.SetActive(true);
-                gamePlayerInfos[num2].medalUI.GetComponent<Image>().sprite = medals[winPlayerIndex - 2];
+                gamePlayerInfos[finishedPlayerId].medalUI.SetActive(true);
+                gamePlayerInfos[finishedPlayerId].medalUI.GetComponent<Image>().sprite = medals[winPlayerIndex - 2];
 
 
                 AudioManager.getInstance().PlaySound(AudioManager.PLAY_WIN);
@@ -427,7 +426,7 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
 
 
 
-            for (int i = num1; i < gamePlayers.Length; i++)
+            for (int i = finishedIndex; i < gamePlayers.Length; i++)
             {
                 if (i + 1 < gamePlayers.Length)
                 {
@@ -455,8 +454,8 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
                 temp[j] = gamePlayers[j];
             }
             gamePlayers = temp;
-            logTextView.text = (logTextView.text + "Player Turn: " + isPlayerTurn);
-            if (num1 == gamePlayerIndex)
+            logTextView.text += "Player Turn: " + isPlayerTurn;
+            if (finishedIndex == gamePlayerIndex)
             {
                 gamePlayerIndex = gamePlayerIndex % gamePlayers.Length;
                 if (isPlayerTurn)
@@ -472,7 +471,7 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
             }
             else
             {
-                if (gamePlayerIndex > num1)
+                if (gamePlayerIndex > finishedIndex)
                     gamePlayerIndex--;
             }
 
@@ -551,27 +550,27 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
     private void rewardPlayer(int coins)
     {
         wonCoins = coins;
-        int num = PlayerPrefs.GetInt("coins", 10000);
-        num += coins;
-        PlayerPrefs.SetInt("coins", num);
+        int totalCoins = PlayerPrefs.GetInt("coins", 10000);
+        totalCoins += coins;
+        PlayerPrefs.SetInt("coins", totalCoins);
 
 
         LeaderBoardManager leaderBoardManager = LeaderBoardManager.getInstance();
         if (leaderBoardManager != null)
         {
-            leaderBoardManager.UpdatePlayerCoins(num);
+            leaderBoardManager.UpdatePlayerCoins(totalCoins);
         }
     }
     private void deductBetCoins()
     {
-        int num = PlayerPrefs.GetInt("coins", 10000);
-        num -= (int)LevelManager.getInstance().gameBet;
-        PlayerPrefs.SetInt("coins", num);
+        int totalCoins = PlayerPrefs.GetInt("coins", 10000);
+        totalCoins -= (int)LevelManager.getInstance().gameBet;
+        PlayerPrefs.SetInt("coins", totalCoins);
 
         LeaderBoardManager leaderBoardManager = LeaderBoardManager.getInstance();
         if (leaderBoardManager != null)
         {
-            leaderBoardManager.UpdatePlayerCoins(num);
+            leaderBoardManager.UpdatePlayerCoins(totalCoins);
         }
     }
 
@@ -589,12 +588,12 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
         {
             return;
         }
-        int num = 0;
+        int sharedSuitCards = 0;
         for (int i = 0; i < suitsArray.Length; i++)
         {
-            num += suitsArray[i] * suitsNotAvailableCount[i];
+            sharedSuitCards += suitsArray[i] * suitsNotAvailableCount[i];
         }
-        if (num == 0)
+        if (sharedSuitCards == 0)
         {
 
             handleDraw();
@@ -644,7 +643,7 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
 
         IsGameStarted = true;
         gamePlayerIndex = (int)content;
-        logTextView.text = (logTextView.text + "\nGAME_STARTED " + (object)gamePlayerIndex);
+        logTextView.text += "\nGAME_STARTED " + gamePlayerIndex;
         chatButton.SetActive(true);
 
         if (maxPlayers == 2)
@@ -690,8 +689,8 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
                     }
                     else
                     {
-                        GamePlayerView tempV = playerViews[nextGamePlayerIndex] as GamePlayerView;
-                        tempV.view.SetActive(false);
+                        GamePlayerView playerView = playerViews[nextGamePlayerIndex] as GamePlayerView;
+                        playerView.view.SetActive(false);
                     }
                 }
                 for (int index = this.maxPlayers; index < playerViews.Length; index++)
@@ -830,54 +829,53 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
     {
         Card card = cardThrown.GetComponent<Card>();
         int childCount = parentContainer.transform.childCount;
-        int num1 = 0;
-        int num2 = 0;
-        bool flag1 = true;
+        int siblingIndex = 0;
+        int lowerCardIndex = 0;
+        bool isLowestCard = true;
         for (int index = 0; index < childCount; ++index)
         {
-            Card component = parentContainer.transform.GetChild(index).GetComponent<Card>();
-            if (card.value > component.value)
+            Card childCard = parentContainer.transform.GetChild(index).GetComponent<Card>();
+            if (card.value > childCard.value)
             {
-                flag1 = false;
-                num2 = index;
+                isLowestCard = false;
+                lowerCardIndex = index;
                 break;
             }
-            ++num1;
+            ++siblingIndex;
         }
-        cardThrown.transform.SetSiblingIndex(num1);
-        if (!flag1)
+        cardThrown.transform.SetSiblingIndex(siblingIndex);
+        if (!isLowestCard)
         {
-            for (int index = num2 + 1; index < childCount; ++index)
+            for (int index = lowerCardIndex + 1; index < childCount; ++index)
             {
-                ++num1;
-                parentContainer.transform.GetChild(index).transform.SetSiblingIndex(num1);
+                ++siblingIndex;
+                parentContainer.transform.GetChild(index).transform.SetSiblingIndex(siblingIndex);
             }
         }
         for (int index = 0; index < childCount; ++index)
         {
             var newChild = parentContainer.transform.GetChild(index).gameObject;
-            Card component1 = newChild.GetComponent<Card>();
-            Card component2 = cardThrown.GetComponent<Card>();
-            if (component1.suit == component2.suit && component1.value == component2.value)
+            Card childCard = newChild.GetComponent<Card>();
+            if (childCard.suit == card.suit && childCard.value == card.value)
             {
                 hitCardLocations.Add(cardThrown, new Vector3(0.0f, index * CARD_VERTICAL_OFFSET, index));
             }
             else
             {
 
-                GameObject value = null;
+                GameObject hitCard = null;
                 foreach (var item in hitCardLocations)
                 {
                     Card keyCard = item.Key.GetComponent<Card>();
-                    if (keyCard.suit == component1.suit && keyCard.value == component1.value)
+                    if (keyCard.suit == childCard.suit && keyCard.value == childCard.value)
                     {
-                        value = item.Key;
+                        hitCard = item.Key;
                         break;
                     }
                 }
-                if (value != null)
+                if (hitCard != null)
                 {
-                    hitCardLocations[value] = new Vector3(0.0f, index * CARD_VERTICAL_OFFSET, index);
+                    hitCardLocations[hitCard] = new Vector3(0.0f, index * CARD_VERTICAL_OFFSET, index);
                 }
                 else
                 {
@@ -929,50 +927,50 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
                     {
                         CardInfo lastThrownCard = thrownCards[thrownCards.Count - 1];
                         CardInfo secondLastThrownCard = thrownCards[thrownCards.Count - 2];
-                        Card card1 = secondLastThrownCard.card.GetComponent<Card>();
+                        Card card = secondLastThrownCard.card.GetComponent<Card>();
                         if (lastThrownCard.playerId == PhotonNetwork.player.ID)
                         {
-                            player1Memory[card1.suit] = false;
-                            Debug.LogError("P1:" + card1.suit + ":" + player1Memory[card1.suit]);
+                            player1Memory[card.suit] = false;
+                            Debug.LogError("P1:" + card.suit + ":" + player1Memory[card.suit]);
                         }
                         else if (lastThrownCard.playerId == offlinePlayers[0].ID)
                         {
-                            player2Memory[card1.suit] = false;
-                            Debug.LogError("P2:" + card1.suit + ":" + player2Memory[card1.suit]);
+                            player2Memory[card.suit] = false;
+                            Debug.LogError("P2:" + card.suit + ":" + player2Memory[card.suit]);
                         }
                         else
                         {
-                            player3Memory[card1.suit] = false;
-                            Debug.LogError("P3:" + card1.suit + ":" + player3Memory[card1.suit]);
+                            player3Memory[card.suit] = false;
+                            Debug.LogError("P3:" + card.suit + ":" + player3Memory[card.suit]);
                         }
-                        card1 = lastThrownCard.card.GetComponent<Card>();
+                        card = lastThrownCard.card.GetComponent<Card>();
                         if (cardInfo.playerId == PhotonNetwork.player.ID)
                         {
-                            player1Memory[card1.suit] = true;
-                            Debug.LogError("P1:" + card1.suit + ":" + player1Memory[card1.suit]);
+                            player1Memory[card.suit] = true;
+                            Debug.LogError("P1:" + card.suit + ":" + player1Memory[card.suit]);
                         }
                         else if (cardInfo.playerId == offlinePlayers[0].ID)
                         {
-                            player2Memory[card1.suit] = true;
-                            Debug.LogError("P2:" + card1.suit + ":" + player2Memory[card1.suit]);
+                            player2Memory[card.suit] = true;
+                            Debug.LogError("P2:" + card.suit + ":" + player2Memory[card.suit]);
                         }
                         else
                         {
-                            player3Memory[card1.suit] = true;
-                            Debug.LogError("P3:" + card1.suit + ":" + player3Memory[card1.suit]);
+                            player3Memory[card.suit] = true;
+                            Debug.LogError("P3:" + card.suit + ":" + player3Memory[card.suit]);
                         }
                     }
 
 
                     RaiseEventOptions raiseEventOptions = new RaiseEventOptions();
                     raiseEventOptions.Receivers = ReceiverGroup.All;
-                    int[] v = new int[thrownCards.Count + 1];
-                    v[0] = cardInfo.playerId;
+                    int[] results = new int[thrownCards.Count + 1];
+                    results[0] = cardInfo.playerId;
                     for (int i = 0; i < thrownCards.Count; i++)
                     {
-                        v[i + 1] = getCardIndexFromPlayingCards(thrownCards[i].card.GetComponent<Card>());
+                        results[i + 1] = getCardIndexFromPlayingCards(thrownCards[i].card.GetComponent<Card>());
                     }
-                    PhotonNetwork.RaiseEvent(HIT_PLAYER, v, true, raiseEventOptions);
+                    PhotonNetwork.RaiseEvent(HIT_PLAYER, results, true, raiseEventOptions);
 
                     if (playerCards.Count <= 2 && playerCards.Count > 0 && gamePlayers.Length <= 2)
                     {
@@ -1034,33 +1032,33 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
     private int[] getSuitsArray()
     {
         int[] suitCount = new int[4];
-        int num1 = 0;
-        int num2 = 0;
-        int num3 = 0;
-        int num4 = 0;
+        int spades = 0;
+        int clubs = 0;
+        int hearts = 0;
+        int diamonds = 0;
         foreach (int gameCard in playerCards)
         {
-            Card component = gameCards[gameCard].GetComponent<Card>();
-            switch (component.suit)
+            Card card = gameCards[gameCard].GetComponent<Card>();
+            switch (card.suit)
             {
                 case Card.Suit.SPADE:
-                    ++num1;
+                    ++spades;
                     break;
                 case Card.Suit.CLUB:
-                    ++num2;
+                    ++clubs;
                     break;
                 case Card.Suit.HEART:
-                    ++num3;
+                    ++hearts;
                     break;
                 case Card.Suit.DIAMOND:
-                    ++num4;
+                    ++diamonds;
                     break;
             }
         }
-        suitCount[0] = num2;
-        suitCount[1] = num4;
-        suitCount[2] = num3;
-        suitCount[3] = num1;
+        suitCount[0] = clubs;
+        suitCount[1] = diamonds;
+        suitCount[2] = hearts;
+        suitCount[3] = spades;
         return suitCount;
     }
 
@@ -1078,8 +1076,8 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
         foreach (int cardIndex in playerCards)
         {
             GameObject gamecard = gameCards[cardIndex];
-            Card component = gamecard.GetComponent<Card>();
-            switch (component.suit)
+            Card card = gamecard.GetComponent<Card>();
+            switch (card.suit)
             {
                 case Card.Suit.SPADE:
                     addSpadeSuits(gamecard, spadeContainer, cardIndex - (cardIndex / 13) * 13, cardIndex);
@@ -1098,14 +1096,14 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
         }
     }
 
-    private void addSpadeSuits(GameObject gamecard, GameObject parentContainer, int num, int cardIndex)
+    private void addSpadeSuits(GameObject gamecard, GameObject parentContainer, int rank, int cardIndex)
     {
         var childCount = parentContainer.transform.childCount;
-        var temp = GameObject.Instantiate(gamecard, parentContainer.transform.position, Quaternion.identity);
-        temp.transform.parent = parentContainer.transform;
-        temp.transform.localPosition = new Vector3(0, childCount * CARD_VERTICAL_OFFSET, num + 1);
+        var newCard = GameObject.Instantiate(gamecard, parentContainer.transform.position, Quaternion.identity);
+        newCard.transform.parent = parentContainer.transform;
+        newCard.transform.localPosition = new Vector3(0, childCount * CARD_VERTICAL_OFFSET, rank + 1);
 
-        instantiatedCards.Add(temp);
+        instantiatedCards.Add(newCard);
     }
 
     private void logData(string log)
@@ -1114,7 +1112,7 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
 
     private bool isGameCardIndex(int index)
     {
-        return index >= 0 && index < ((System.Collections.ICollection)gameCards).Count;
+        return index >= 0 && index < gameCards.Length;
     }
 
     private bool hasPlayerInfo(int playerId)
@@ -1122,13 +1120,13 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
         return gamePlayerInfos != null && gamePlayerInfos.ContainsKey(playerId);
     }
 
-    private bool isThrownCard(GameObject tObject)
+    private bool isThrownCard(GameObject card)
     {
         if (thrownCards.Count > 0)
         {
-            foreach (CardInfo thrownCard in thrownCards)
+            foreach (CardInfo cardInfo in thrownCards)
             {
-                if ((UnityEngine.Object)thrownCard.card == (UnityEngine.Object)tObject)
+                if (cardInfo.card == card)
                 {
                     return true;
                 }
@@ -1144,11 +1142,11 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
         {
             return false;
         }
-        if ((UnityEngine.Object)thrownCardTemp != (UnityEngine.Object)null)
+        if (thrownCardTemp != null)
         {
-            Card component1 = touchedCard.GetComponent<Card>();
-            Card component2 = thrownCardTemp.GetComponent<Card>();
-            if (userHasThisSuit(component2) && component1.suit != component2.suit)
+            Card card = touchedCard.GetComponent<Card>();
+            Card thrown = thrownCardTemp.GetComponent<Card>();
+            if (userHasThisSuit(thrown) && card.suit != thrown.suit)
             {
                 return false;
             }
@@ -1160,8 +1158,9 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
     {
         foreach (int playerCard in playerCards)
         {
-            Card component = gameCards[playerCard].GetComponent<Card>();
-            if (component.suit == card.suit)
+            Card userCard = gameCards[playerCard].GetComponent<Card>();
+            if (userCard.suit == card.suit)
+
             {
                 return true;
             }
