@@ -15,21 +15,10 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
     private void handleUnoEvent(byte eventcode, System.Object content, int senderid) {
         if (eventcode == SEND_PLAYER_1_UNO_CARDS || eventcode == SEND_PLAYER_2_UNO_CARDS || eventcode == SEND_PLAYER_3_UNO_CARDS || eventcode == SEND_PLAYER_4_UNO_CARDS) {
             int[] tempCards = (int[])content;
-            int sentPlayer = tempCards[0];
             List<int> myPlayerCards = saveOtherPlayersCards(eventcode, tempCards);
             if (tempCards[0] == PhotonNetwork.player.ID) {
                 assignPlayerViews();
 
-                int furthestChildIndex = 0;
-                int cardsCount = myPlayerCards.Count;
-                float minXOffset = -(.4f * Mathf.FloorToInt(myPlayerCards.Count / 2f));
-                float maxXOffset = 0.4f * Mathf.RoundToInt(myPlayerCards.Count / 2f);
-                int maxRotationAngle = 6 * (myPlayerCards.Count / 2);
-                float maxYOffset = 0.045f;
-
-                int positionCounter = Mathf.RoundToInt((float)(cardsCount / 2)) * 5;
-
-                int sortingOrder;
                 for (int i = 0; i < myPlayerCards.Count; i++) {
                     int cardId = myPlayerCards[i];
                     GameObject tempCard = Instantiate(unoCardsViews[cardId], deckPosition.transform.position, Quaternion.identity);
@@ -132,7 +121,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
                 startAnimateCardFromDeckToOtherPlayer();
             }
         }
-        else if (eventcode == 30) {
+        else if (eventcode == PLAYER_TURN) {
             int pId = turnPlayerId = (int)content;
             gamePlayerInfos[pId].highlighter.SetActive(true);
             currentLoader = gamePlayerInfos[pId].playerLoader;
@@ -141,7 +130,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
             if (pId == PhotonNetwork.player.ID) {
                 AudioManager.getInstance().PlaySound(AudioManager.PLAY_PLAYER_TURN);
                 isUnoPlayerTurn = true;
-                bool vibrate = PlayerPrefs.GetInt("vibrate", 1) == 1 ? true : false;
+                bool vibrate = PlayerPrefs.GetInt("vibrate", 1) == 1;
                 if (vibrate) {
                     Handheld.Vibrate();
                 }
@@ -169,7 +158,6 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
                 }
                 int delayTime = Random.Range(BOT_DELAY_MIN, BOT_DELAY_MAX);
                 Debug.LogError("Delay: " + delayTime);
-                highlights = highlights;
                 if (isLastMoveableCards(highlightedPlayerId)) {
                     delayTime = 1;
                 }
@@ -187,7 +175,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
             }
         }
         else if (eventcode == PUSHED_UNO_CARD) {
-            lastChallengedPlayerId = OFFLINE_PLAYER1_ID;
+            lastChallengedPlayerId = -999;
             currentLoader.fillAmount = 1;
             currentLoader = null;
             int[] tempCards = (int[])content;
@@ -208,7 +196,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
                     GameObject card = gamePlayerInfos[pId].unoCardContainer.transform.GetChild(cIndex).gameObject;
                     GameObject tempCard = playerToDiscardPileCard = Instantiate(currentUnoCard, card.transform.position, card.transform.rotation);
                     tempCard.transform.SetParent(discardContainer.transform);
-                    tempCard.transform.localRotation = Quaternion.Euler(0, 0, Random.Range(-60, BOT_PLAYER_4_ID));
+                    tempCard.transform.localRotation = Quaternion.Euler(0, 0, Random.Range(-60, 60));
 
                     tempCard.GetComponent<SpriteRenderer>().sortingOrder = discardContainer.transform.childCount;
                     card.transform.parent = null;
@@ -243,7 +231,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
                 GameObject tempCard = deckToPlayerCard = Instantiate(currentUnoCard, deckPosition.transform.position, deckPosition.transform.rotation);
                 tempCard.transform.SetParent(discardContainer.transform);
                 tempCard.GetComponent<SpriteRenderer>().sortingOrder = discardContainer.transform.childCount;
-                tempCard.transform.localRotation = Quaternion.Euler(0, 0, Random.Range(-60, BOT_PLAYER_4_ID));
+                tempCard.transform.localRotation = Quaternion.Euler(0, 0, Random.Range(-60, 60));
                 startAnimateCardFromDeckToDiscardPile(false);
             }
 
@@ -298,7 +286,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
             if (PhotonNetwork.isMasterClient) {
                 RaiseEventOptions opt = new RaiseEventOptions();
                 opt.Receivers = ReceiverGroup.All;
-                PhotonNetwork.RaiseEvent(30, unoPlayers[unoGamePlayerIndex], true, opt);
+                PhotonNetwork.RaiseEvent(PLAYER_TURN, unoPlayers[unoGamePlayerIndex], true, opt);
                 int[] data = { unoPlayers[unoGamePlayerIndex], colorId, Card.CONSIDER_COLOR, -1 };
                 PhotonNetwork.RaiseEvent(HIGHLIGHT_CARD, data, true, opt);
             }
@@ -340,16 +328,16 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
                 int cIndex = gamePlayerInfos[pId].unoCardContainer.transform.childCount - 1;
             
                 if (cIndex >= 0) {
-                    GameObject card2 = gamePlayerInfos[pId].unoCardContainer.transform.GetChild(cIndex).gameObject;
-                    GameObject tempCard = pushedCard = playerToDiscardPileCard = Instantiate(unoCardsViews[cardId], card2.transform.position, card2.transform.rotation);
+                    GameObject backCard = gamePlayerInfos[pId].unoCardContainer.transform.GetChild(cIndex).gameObject;
+                    GameObject tempCard = pushedCard = playerToDiscardPileCard = Instantiate(unoCardsViews[cardId], backCard.transform.position, backCard.transform.rotation);
 
                     tempCard.transform.SetParent(discardContainer.transform);
-                    tempCard.transform.localRotation = Quaternion.Euler(0, 0, Random.Range(-60, BOT_PLAYER_4_ID));
+                    tempCard.transform.localRotation = Quaternion.Euler(0, 0, Random.Range(-60, 60));
 
                     tempCard.GetComponent<SpriteRenderer>().sortingOrder = discardContainer.transform.childCount;
 
-                    card2.transform.parent = null;
-                    Destroy(card2);
+                    backCard.transform.parent = null;
+                    Destroy(backCard);
                     RePositionOtherPlayerCards(pId, null);
                     isDrawFourWildCard = true;
                     Invoke("shakeCamera", CAMERA_SHAKE_DELAY);
@@ -409,16 +397,16 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
                 int cIndex = gamePlayerInfos[pId].unoCardContainer.transform.childCount - 1;
 
                 if (cIndex >= 0) {
-                    GameObject card2 = pushedCard=gamePlayerInfos[pId].unoCardContainer.transform.GetChild(cIndex).gameObject;
-                    GameObject tempCard = pushedCard = playerToDiscardPileCard = Instantiate(unoCardsViews[cardId], card2.transform.position, card2.transform.rotation);
+                    GameObject backCard = pushedCard=gamePlayerInfos[pId].unoCardContainer.transform.GetChild(cIndex).gameObject;
+                    GameObject tempCard = pushedCard = playerToDiscardPileCard = Instantiate(unoCardsViews[cardId], backCard.transform.position, backCard.transform.rotation);
 
                     tempCard.transform.SetParent(discardContainer.transform);
-                    tempCard.transform.localRotation = Quaternion.Euler(0, 0, Random.Range(-60, BOT_PLAYER_4_ID));
+                    tempCard.transform.localRotation = Quaternion.Euler(0, 0, Random.Range(-60, 60));
 
                     tempCard.GetComponent<SpriteRenderer>().sortingOrder = discardContainer.transform.childCount;
 
-                    card2.transform.parent = null;
-                    Destroy(card2);
+                    backCard.transform.parent = null;
+                    Destroy(backCard);
                     RePositionOtherPlayerCards(pId, null);
                     isDrawFourWildCard = false;
                     Invoke("shakeCamera", CAMERA_SHAKE_DELAY);
@@ -437,7 +425,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
             if (PhotonNetwork.isMasterClient) {
                 RaiseEventOptions opt = new RaiseEventOptions();
                 opt.Receivers = ReceiverGroup.All;
-                PhotonNetwork.RaiseEvent(30, unoPlayers[unoGamePlayerIndex], true, opt);
+                PhotonNetwork.RaiseEvent(PLAYER_TURN, unoPlayers[unoGamePlayerIndex], true, opt);
                 int[] data = { unoPlayers[unoGamePlayerIndex], colorId, Card.CONSIDER_COLOR, -1 };
                 PhotonNetwork.RaiseEvent(HIGHLIGHT_CARD, data, true, opt);
             }
@@ -478,7 +466,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
             }
 
         }
-        else if (eventcode == 40) {
+        else if (eventcode == DRAW_SIX_CARDS) {
             challengeMessage.text = "CHALLENGE FAILED";
             challengeAnimator.SetTrigger("show_challenge");
             ShowUnoMessage("DRAW 6 CARDS");
@@ -528,7 +516,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         else if (eventcode == CHALLENGE_UNO_PLAYER) {
             int pId = (int)content;
             challengeButton.SetActive(false);
-            challengeUnoPlayerId = OFFLINE_PLAYER1_ID;
+            challengeUnoPlayerId = -999;
             if (lastChallengedPlayerId != pId) {
                 lastChallengedPlayerId = pId;
                 FinePlayer(pId);
@@ -556,7 +544,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
                 Debug.LogError("Game Player ID: " + unoPlayers[unoGamePlayerIndex]);
                 opt = new RaiseEventOptions();
                 opt.Receivers = ReceiverGroup.All;
-                PhotonNetwork.RaiseEvent(30, unoPlayers[unoGamePlayerIndex], true, opt);
+                PhotonNetwork.RaiseEvent(PLAYER_TURN, unoPlayers[unoGamePlayerIndex], true, opt);
                 int[] data = { unoPlayers[unoGamePlayerIndex], (int)card.cardColor, Card.CONSIDER_COLOR, (int)HighlightAction.SKIP_FIRST_CARD };
                 PhotonNetwork.RaiseEvent(HIGHLIGHT_CARD, data, true, opt);
             }
@@ -599,7 +587,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
     private void makeBotChooseColor(int playerId) {
         Dictionary<Card.UnoCardColor, int> colorCards = new Dictionary<Card.UnoCardColor, int>();
 
-        Card.UnoCardColor opt = Card.UnoCardColor.RED;
+        Card.UnoCardColor chosenColor = Card.UnoCardColor.RED;
         int maxCount = 0;
         Card cardView;
         foreach (int cardId in unoPlayersCard[playerId]) {
@@ -608,18 +596,18 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
                 colorCards[cardView.cardColor]++;
                 if (colorCards[cardView.cardColor] > maxCount) {
                     maxCount = colorCards[cardView.cardColor];
-                    opt = cardView.cardColor;
+                    chosenColor = cardView.cardColor;
                 }
             }
             else {
                 colorCards[cardView.cardColor] = 1;
                 if (colorCards[cardView.cardColor] > maxCount) {
                     maxCount = colorCards[cardView.cardColor];
-                    opt = cardView.cardColor;
+                    chosenColor = cardView.cardColor;
                 }
             }
         }
-        onSelectedColor((int)opt);
+        onSelectedColor((int)chosenColor);
     }
     #endregion
 
@@ -628,7 +616,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
     private void showFirstWinner(int playerId) {
         GamePlayerInfo gamePlayerInfo = gamePlayerInfos[playerId];
         GameObject view = gamePlayerInfo.view;
-        RectTransform rect = firstWinnerRect = view.GetComponent<RectTransform>();
+        firstWinnerRect = view.GetComponent<RectTransform>();
         startAnimateFirstWinner();
         unoPlayers.Remove(playerId);
 
@@ -680,22 +668,22 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         }
 
         int maxScore = -1;
-        int opt = 0;
+        int winnerId = 0;
         foreach (var item in possibleWinners) {
             if (item.Value > maxScore) {
                 maxScore = item.Value;
-                opt = item.Key;
+                winnerId = item.Key;
             }
         }
-        if (gamePlayerInfos.ContainsKey(opt)) {
-            GamePlayerInfo gamePlayerInfo = gamePlayerInfos[opt];
+        if (gamePlayerInfos.ContainsKey(winnerId)) {
+            GamePlayerInfo gamePlayerInfo = gamePlayerInfos[winnerId];
             GameObject view = gamePlayerInfo.view;
-            RectTransform rect = secondWinnerRect = view.GetComponent<RectTransform>();
+            secondWinnerRect = view.GetComponent<RectTransform>();
             startAnimateSecondWinner();
         }
-        unoPlayers.Remove(opt);
+        unoPlayers.Remove(winnerId);
 
-        if (opt == PhotonNetwork.player.ID) {
+        if (winnerId == PhotonNetwork.player.ID) {
             int bet = (int)LevelManager.getInstance().gameBet;
             unoCoins.text = bet.ToString();
             rewardPlayer(bet);
@@ -703,7 +691,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 
         LeaderBoardManager lManager = LeaderBoardManager.getInstance();
         if (lManager != null) {
-            if (opt == PhotonNetwork.player.ID) {
+            if (winnerId == PhotonNetwork.player.ID) {
                 int winXp = lManager.WIN_MATCH_XP_2;
                 unoXps.text = winXp.ToString();
                 lManager.UpdatePlayerXp(winXp);
@@ -742,15 +730,15 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         }
 
         int maxScore = -1;
-        int opt = 0;
+        int winnerId = 0;
         foreach (var item in possibleWinners) {
             if (item.Value > maxScore) {
                 maxScore = item.Value;
-                opt = item.Key;
+                winnerId = item.Key;
             }
         }
 
-        if (opt == PhotonNetwork.player.ID) {
+        if (winnerId == PhotonNetwork.player.ID) {
             int bet = (int)LevelManager.getInstance().gameBet / 2;
             unoCoins.text = bet.ToString();
             rewardPlayer(bet);
@@ -758,20 +746,20 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 
         LeaderBoardManager lManager = LeaderBoardManager.getInstance();
         if (lManager != null) {
-            if (opt == PhotonNetwork.player.ID) {
+            if (winnerId == PhotonNetwork.player.ID) {
                 int winXp = lManager.WIN_MATCH_XP_3;
                 lManager.UpdatePlayerXp(winXp);
                 unoXps.text = winXp.ToString();
             }
         }
 
-        if (gamePlayerInfos.ContainsKey(opt)) {
-            GamePlayerInfo gamePlayerInfo = gamePlayerInfos[opt];
+        if (gamePlayerInfos.ContainsKey(winnerId)) {
+            GamePlayerInfo gamePlayerInfo = gamePlayerInfos[winnerId];
             GameObject view = gamePlayerInfo.view;
-            RectTransform rect = thirdWinnerRect = view.GetComponent<RectTransform>();
+            thirdWinnerRect = view.GetComponent<RectTransform>();
             startAnimateThirdWinner();
         }
-        unoPlayers.Remove(opt);
+        unoPlayers.Remove(winnerId);
     }
     #endregion
 

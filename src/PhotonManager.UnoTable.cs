@@ -29,7 +29,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
             {
                 int xp = LeaderBoardManager.getInstance().WIN_MATCH_XP_4;
                 LeaderBoardManager.getInstance().UpdatePlayerXp(xp);
-                unoXps.text = xp.ToString(); ;
+                unoXps.text = xp.ToString();
             }
         }
         if (gamePlayerInfos.ContainsKey(playerId))
@@ -85,16 +85,16 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
     public void MoveWildCard()
     {
         wildCardConfirmPanel.SetActive(false);
-        Card cardComponent, current_Card = wilcardCard.GetComponent<Card>();
+        Card cardComponent, currentCard = wilcardCard.GetComponent<Card>();
         wilcardCard = null;
-        isDrawFourWildCard = current_Card.cardValue == Card.UnoCardValue.DRAW_FOUR;
+        isDrawFourWildCard = currentCard.cardValue == Card.UnoCardValue.DRAW_FOUR;
         // Takes the first entry whose value and colour match the drawn wild. Identical
         // duplicates resolve to whichever comes first in enumeration.
         foreach (KeyValuePair<int, GameObject> single in instantiatedUnoCards)
         {
             cardComponent = single.Value.GetComponent<Card>();
-            if (cardComponent.cardValue == current_Card.cardValue &&
-                cardComponent.cardColor == current_Card.cardColor)
+            if (cardComponent.cardValue == currentCard.cardValue &&
+                cardComponent.cardColor == currentCard.cardColor)
             {
                 single.Value.transform.parent = discardContainer.transform;
                 showColorSelector(single.Key, single.Value);
@@ -117,17 +117,17 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 
     private bool isLastMoveableCards(int playerId)
     {
-        int color_Id = highlights[1];
-        int value_id = highlights[3];
+        int colorId = highlights[1];
+        int valueId = highlights[3];
         Card card;
         List<int> cards = unoPlayersCard[playerId];
         // True only when exactly one card is left and it matches the colour or value, or is wild.
         if (cards.Count == 1)
         {
-            foreach (int card_Id in cards)
+            foreach (int cardId in cards)
             {
-                card = unoCardsViews[card_Id].GetComponent<Card>();
-                if ((int)card.cardColor == color_Id || (int)card.cardValue == value_id || isWildCard(card))
+                card = unoCardsViews[cardId].GetComponent<Card>();
+                if ((int)card.cardColor == colorId || (int)card.cardValue == valueId || isWildCard(card))
                 {
                     return true;
                 }
@@ -164,7 +164,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
             }
             else
             {
-                challengeUnoPlayerId = OFFLINE_PLAYER1_ID;
+                challengeUnoPlayerId = -999;
             }
         }
     }
@@ -177,9 +177,9 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
             // is the fined player's id, the same layout handleDrawnCards reads.
             List<int> drawnCardIds = drawTwoCards();
             drawnCardIds.Insert(0, playerId);
-            RaiseEventOptions raiseEventOptions3 = new RaiseEventOptions();
-            raiseEventOptions3.Receivers = ReceiverGroup.All;
-            PhotonNetwork.RaiseEvent(FINE_PLAYER, drawnCardIds.ToArray(), true, raiseEventOptions3);
+            RaiseEventOptions raiseEventOptions = new RaiseEventOptions();
+            raiseEventOptions.Receivers = ReceiverGroup.All;
+            PhotonNetwork.RaiseEvent(FINE_PLAYER, drawnCardIds.ToArray(), true, raiseEventOptions);
         }
     }
 
@@ -190,9 +190,9 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         challengeUnoPlayerId = unoPlayers[unoGamePlayerIndex];
         Debug.LogError("Say UNO");
         unoButton.SetActive(false);
-        RaiseEventOptions raiseEventOptions3 = new RaiseEventOptions();
-        raiseEventOptions3.Receivers = ReceiverGroup.All;
-        PhotonNetwork.RaiseEvent(SAY_UNO, unoPlayers[unoGamePlayerIndex], true, raiseEventOptions3);
+        RaiseEventOptions raiseEventOptions = new RaiseEventOptions();
+        raiseEventOptions.Receivers = ReceiverGroup.All;
+        PhotonNetwork.RaiseEvent(SAY_UNO, unoPlayers[unoGamePlayerIndex], true, raiseEventOptions);
         sendUnoMessage("UNO", unoPlayers[unoGamePlayerIndex]);
     }
 
@@ -204,9 +204,9 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
     public void ChallengeUnoPlayer()
     {
         HideChallengeButton();
-        RaiseEventOptions raiseEventOptions3 = new RaiseEventOptions();
-        raiseEventOptions3.Receivers = ReceiverGroup.All;
-        PhotonNetwork.RaiseEvent(CHALLENGE_UNO_PLAYER, challengeUnoPlayerId, true, raiseEventOptions3);
+        RaiseEventOptions raiseEventOptions = new RaiseEventOptions();
+        raiseEventOptions.Receivers = ReceiverGroup.All;
+        PhotonNetwork.RaiseEvent(CHALLENGE_UNO_PLAYER, challengeUnoPlayerId, true, raiseEventOptions);
     }
 
     void AssignOtherPlayerCards()
@@ -271,13 +271,13 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         // them once. cardInfo is ordered as player, colour, Card.CONSIDER_COLOR, value.
         if (PhotonNetwork.isMasterClient)
         {
-            RaiseEventOptions raiseEventOptions2 = new RaiseEventOptions();
-            raiseEventOptions2.Receivers = ReceiverGroup.All;
-            PhotonNetwork.RaiseEvent(30, unoPlayers[unoGamePlayerIndex], true, raiseEventOptions2);
+            RaiseEventOptions raiseEventOptions = new RaiseEventOptions();
+            raiseEventOptions.Receivers = ReceiverGroup.All;
+            PhotonNetwork.RaiseEvent(PLAYER_TURN, unoPlayers[unoGamePlayerIndex], true, raiseEventOptions);
             Card cardComponent = currentUnoCard.GetComponent<Card>();
             int cardColor = (int)cardComponent.cardColor;
             int[] cardInfo = { unoPlayers[unoGamePlayerIndex], cardColor, Card.CONSIDER_COLOR, (int)cardComponent.cardValue };
-            PhotonNetwork.RaiseEvent(HIGHLIGHT_CARD, cardInfo, true, raiseEventOptions2);
+            PhotonNetwork.RaiseEvent(HIGHLIGHT_CARD, cardInfo, true, raiseEventOptions);
         }
     }
 
@@ -575,7 +575,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
                 // value is equal or higher, or before the first card of a higher colour.
                 if (drawnCardComponent.cardColor == cardComponent.cardColor)
                 {
-                    if ((int)drawnCardComponent.cardValue <= (int)cardComponent.cardValue && !isSameCardAdded)
+                    if (drawnCardComponent.cardValue <= cardComponent.cardValue && !isSameCardAdded)
                     {
                         drawnCardObject.transform.SetSiblingIndex(i);
                         isSameCardAdded = true;
@@ -635,7 +635,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
                         startAngle -= 5;
                     }
                 }
-                else if (((int)drawnCardComponent.cardColor < (int)cardComponent.cardColor))
+                else if (drawnCardComponent.cardColor < cardComponent.cardColor)
                 {
                     if (!isSameCardAdded)
                     {
@@ -730,37 +730,37 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
     bool IsPlayerBot(int playerId)
     {
         // Any id outside this fixed set is treated as a human player.
-        return playerId == 30 || playerId == 40 || playerId == 50 || playerId == BOT_PLAYER_4_ID;
+        return playerId == BOT_PLAYER_1_ID || playerId == BOT_PLAYER_2_ID || playerId == BOT_PLAYER_3_ID || playerId == BOT_PLAYER_4_ID;
     }
 
     void OnBotsTurn()
     {
         // Colour and value come from indices 1 and 3 of highlights, the same positions used in the
         // HIGHLIGHT_CARD payload. Index 0 is the player whose turn it is.
-        int color_Id = highlights[1];
-        int value_id = highlights[3];
-        int lastPlayerId = highlights[0];
-        List<int> cards = unoPlayersCard[lastPlayerId];
-        Dictionary<int, GameObject> playable_cardViews = new Dictionary<int, GameObject>();
+        int colorId = highlights[1];
+        int valueId = highlights[3];
+        int botPlayerId = highlights[0];
+        List<int> cards = unoPlayersCard[botPlayerId];
+        Dictionary<int, GameObject> playableCardViews = new Dictionary<int, GameObject>();
         Dictionary<Card.UnoCardColor, int> colorCount = new Dictionary<Card.UnoCardColor, int>();
         Card cardComponent;
-        Card.UnoCardColor _maximumColor = Card.UnoCardColor.RED;
+        Card.UnoCardColor maximumColor = Card.UnoCardColor.RED;
         int maxOfColors = 0;
         // The first pass counts only cards matching colour or value, and tracks the colour held
         // most often among them, so the bot plays from its largest playable colour.
-        foreach (int card_Id in cards)
+        foreach (int cardId in cards)
         {
-            cardComponent = unoCardsViews[card_Id].GetComponent<Card>();
-            if ((int)cardComponent.cardColor == color_Id || (int)cardComponent.cardValue == value_id)
+            cardComponent = unoCardsViews[cardId].GetComponent<Card>();
+            if ((int)cardComponent.cardColor == colorId || (int)cardComponent.cardValue == valueId)
             {
-                playable_cardViews.Add(card_Id, unoCardsViews[card_Id]);
+                playableCardViews.Add(cardId, unoCardsViews[cardId]);
                 if (colorCount.ContainsKey(cardComponent.cardColor))
                 {
                     colorCount[cardComponent.cardColor]++;
                     if (colorCount[cardComponent.cardColor] > maxOfColors)
                     {
                         maxOfColors = colorCount[cardComponent.cardColor];
-                        _maximumColor = cardComponent.cardColor;
+                        maximumColor = cardComponent.cardColor;
 
                     }
                 }
@@ -770,27 +770,27 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
                     if (colorCount[cardComponent.cardColor] > maxOfColors)
                     {
                         maxOfColors = colorCount[cardComponent.cardColor];
-                        _maximumColor = cardComponent.cardColor;
+                        maximumColor = cardComponent.cardColor;
                     }
                 }
             }
         }
-        if (playable_cardViews.Count > 0)
+        if (playableCardViews.Count > 0)
         {
             Debug.LogError("Bot has same color,number or symbol");
-            setBotCard(cards, _maximumColor, maxOfColors, playable_cardViews, colorCount);
+            setBotCard(cards, maximumColor, maxOfColors, playableCardViews, colorCount);
         }
         else
         {
             // The second pass runs only when nothing matches. Wild cards become the playable set,
             // and every colour in the hand is counted to choose the colour the wild card names.
             colorCount.Clear();
-            foreach (int card_Id in cards)
+            foreach (int cardId in cards)
             {
-                cardComponent = unoCardsViews[card_Id].GetComponent<Card>();
+                cardComponent = unoCardsViews[cardId].GetComponent<Card>();
                 if (isWildCard(cardComponent))
                 {
-                    playable_cardViews.Add(card_Id, unoCardsViews[card_Id]);
+                    playableCardViews.Add(cardId, unoCardsViews[cardId]);
                 }
                 if (colorCount.ContainsKey(cardComponent.cardColor))
                 {
@@ -798,7 +798,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
                     if (colorCount[cardComponent.cardColor] > maxOfColors)
                     {
                         maxOfColors = colorCount[cardComponent.cardColor];
-                        _maximumColor = cardComponent.cardColor;
+                        maximumColor = cardComponent.cardColor;
 
                     }
                 }
@@ -808,16 +808,16 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
                     if (colorCount[cardComponent.cardColor] > maxOfColors)
                     {
                         maxOfColors = colorCount[cardComponent.cardColor];
-                        _maximumColor = cardComponent.cardColor;
+                        maximumColor = cardComponent.cardColor;
                     }
                 }
             }
-            if (playable_cardViews.Count > 0)
+            if (playableCardViews.Count > 0)
             {
                 Debug.LogError("Bot sending wild card");
                 // colorCount[BLACK] is read directly, so this relies on every wild card carrying
                 // the BLACK colour. A hand with no BLACK entry would make the lookup throw.
-                setBotCard(cards, Card.UnoCardColor.BLACK, colorCount[Card.UnoCardColor.BLACK], playable_cardViews, colorCount);
+                setBotCard(cards, Card.UnoCardColor.BLACK, colorCount[Card.UnoCardColor.BLACK], playableCardViews, colorCount);
             }
             else
             {
@@ -871,26 +871,26 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
                 isDrawFourWildCard = false;
             }
             int maximum = 0;
-            Card.UnoCardColor _maximumColor = Card.UnoCardColor.RED;
-            string d = string.Empty;
+            Card.UnoCardColor maximumColor = Card.UnoCardColor.RED;
+            string colorsLog = string.Empty;
             // BLACK is skipped so a wild card never names black. Ties keep the colour enumerated
             // first, and RED is used when the hand holds only black cards.
-            foreach (KeyValuePair<Card.UnoCardColor, int> _pair in colorCount)
+            foreach (KeyValuePair<Card.UnoCardColor, int> pair in colorCount)
             {
-                if (_pair.Key != Card.UnoCardColor.BLACK)
+                if (pair.Key != Card.UnoCardColor.BLACK)
                 {
-                    d += _pair.Key + ":" + _pair.Value + ",";
-                    if (_pair.Value > maximum)
+                    colorsLog += pair.Key + ":" + pair.Value + ",";
+                    if (pair.Value > maximum)
                     {
-                        maximum = _pair.Value;
-                        _maximumColor = _pair.Key;
+                        maximum = pair.Value;
+                        maximumColor = pair.Key;
                     }
                 }
 
             }
-            Debug.LogError("Colors:" + d);
-            Debug.LogError("Bot has more color:" + _maximumColor);
-            unoPlayerSelectedColor = (int)_maximumColor;
+            Debug.LogError("Colors:" + colorsLog);
+            Debug.LogError("Bot has more color:" + maximumColor);
+            unoPlayerSelectedColor = (int)maximumColor;
             sendWildCards(cardId);
         }
         else
@@ -920,7 +920,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         {
             // Clears any earlier declaration when exactly two cards remain and one is playable, so
             // UNO has to be pressed again for this hand.
-            challengeUnoPlayerId = OFFLINE_PLAYER1_ID;
+            challengeUnoPlayerId = -999;
             unoButton.SetActive(true);
         }
         MoveUserCardsUpAndHorizontal();
@@ -944,7 +944,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         }
         if (unoCardContainer.transform.childCount == 2)
         {
-            challengeUnoPlayerId = OFFLINE_PLAYER1_ID;
+            challengeUnoPlayerId = -999;
             unoButton.SetActive(true);
         }
         startAnimatePlayableUnoCards();
@@ -954,7 +954,6 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
     {
         foreach (GameObject card in playableUnoCards)
         {
-            Card cardComponent = card.GetComponent<Card>();
             Vector3 cardPosition = card.transform.localPosition;
             cardPosition.y = 1.2f;
             card.transform.localPosition = cardPosition;
