@@ -5,7 +5,6 @@ using Photon;
 using System;
 
 public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks {
-	private const byte REMOVE_PLAYER_CARD_EVENT = 30;
 
 	#region private methods
 	private  void AnimateFirstWinner()
@@ -157,17 +156,17 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks {
 	{
 		playableUnoCardduration += Time.deltaTime;
 		float time = playableUnoCardduration / playableUnoCardEndduration;
-		foreach (GameObject uo in playableUnoCards) {
-			uo.transform.localPosition = Vector3.Lerp (uo.transform.localPosition, new Vector3(uo.transform.localPosition.x, 1.4f, uo.transform.localPosition.z), time);
+		foreach (GameObject card in playableUnoCards) {
+			card.transform.localPosition = Vector3.Lerp (card.transform.localPosition, new Vector3(card.transform.localPosition.x, 1.4f, card.transform.localPosition.z), time);
 		}
 	}
 	private void animateCircularToHorizontalAnimation()
 	{
 		circularToHorizontalduration += Time.deltaTime;
 		float time = circularToHorizontalduration / circularToHorizontalEndDuration;
-		foreach (KeyValuePair<GameObject,UnoCardTransform> uo in horizontalCards) {
-			uo.Key.transform.localPosition = Vector3.Lerp(uo.Key.transform.localPosition,uo.Value.position,time);
-			uo.Key.transform.localRotation = Quaternion.Lerp(uo.Key.transform.localRotation,uo.Value.rotation,time);
+		foreach (KeyValuePair<GameObject,UnoCardTransform> entry in horizontalCards) {
+			entry.Key.transform.localPosition = Vector3.Lerp(entry.Key.transform.localPosition,entry.Value.position,time);
+			entry.Key.transform.localRotation = Quaternion.Lerp(entry.Key.transform.localRotation,entry.Value.rotation,time);
 		}
 	}
 	private void stopAnimateCardFromDeckToDiscardPile()
@@ -206,18 +205,18 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks {
 	{
 		deckToPlayerduration += Time.deltaTime;
 		float time = deckToPlayerduration / deckToPlayerdurationEndDuration;
-		foreach (KeyValuePair<GameObject,UnoCardTransform> uo in drawnCards) {
-			uo.Key.transform.localPosition = Vector3.Lerp(uo.Key.transform.localPosition,uo.Value.position,time);
-			uo.Key.transform.localRotation = Quaternion.Lerp(uo.Key.transform.localRotation,uo.Value.rotation,time);
+		foreach (KeyValuePair<GameObject,UnoCardTransform> entry in drawnCards) {
+			entry.Key.transform.localPosition = Vector3.Lerp(entry.Key.transform.localPosition,entry.Value.position,time);
+			entry.Key.transform.localRotation = Quaternion.Lerp(entry.Key.transform.localRotation,entry.Value.rotation,time);
 		}
 	}
 	private void animateCardFromDeckToOtherPlayer()
 	{
 		deckToOtherPlayerduration += Time.deltaTime;
 		float time = deckToOtherPlayerduration / deckToOtherPlayerendDuration;
-		foreach (KeyValuePair<GameObject,UnoCardTransform> uo in drawnCards) {
-			uo.Key.transform.localPosition = Vector3.Lerp(uo.Key.transform.localPosition,uo.Value.position,time);
-			uo.Key.transform.localRotation = Quaternion.Lerp(uo.Key.transform.localRotation,uo.Value.rotation,time);
+		foreach (KeyValuePair<GameObject,UnoCardTransform> entry in drawnCards) {
+			entry.Key.transform.localPosition = Vector3.Lerp(entry.Key.transform.localPosition,entry.Value.position,time);
+			entry.Key.transform.localRotation = Quaternion.Lerp(entry.Key.transform.localRotation,entry.Value.rotation,time);
 		}
 	}
 	private void animateCardFromDeckToDiscardPile()
@@ -250,15 +249,15 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks {
 							setProfilePicture (getPhotonPlayer (unoPlayers [j]), playerView.pic);
 						}
 					} else {
-						GamePlayerView gpv = playerViews [playerViewIndex];
-						gpv.view.SetActive (false);
+						GamePlayerView playerView = playerViews [playerViewIndex];
+						playerView.view.SetActive (false);
 					}
 				}
 
 				if (maxPlayers < 4) {
 					for (int k=maxPlayers;k<4;k++) {
 						int  playerViewIndex = (k+3*i)%4;
-						GamePlayerView gpv = playerViews [playerViewIndex];
+						GamePlayerView playerView = playerViews [playerViewIndex];
 					}
 				}
 				break;
@@ -290,11 +289,11 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks {
 	private int[] getTestCard()
 	{
 		int k = 0;
-		int dccindex = 0;
+		int drawFourCard = 0;
 		foreach (int drawnCardIndex in unoCards) {
 			Card card =  unoCardsViews [drawnCardIndex].GetComponent<Card> ();
 			if (card.cardValue == Card.UnoCardValue.DRAW_FOUR) {
-				dccindex = drawnCardIndex;
+				drawFourCard = drawnCardIndex;
 				break;
 			}
 			k++;
@@ -302,23 +301,23 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks {
 		int hold = unoCards[k];
 		unoCards [k] = unoCards [0];
 		unoCards [0] = hold;
-		return new int[]{k,dccindex};
+		return new int[]{k,drawFourCard};
 	}
 	private void handleExistingCard(GameObject drawnCard)
 	{
 		Card card = drawnCard.GetComponent<Card> ();
 		updateGamePlayerIndex ();
 		if (PhotonNetwork.isMasterClient) {
-			RaiseEventOptions remove = new RaiseEventOptions ();
-			remove.Receivers = ReceiverGroup.All;
-			PhotonNetwork.RaiseEvent (REMOVE_PLAYER_CARD_EVENT, unoPlayers[unoGamePlayerIndex], true, remove );
+			RaiseEventOptions options = new RaiseEventOptions ();
+			options.Receivers = ReceiverGroup.All;
+			PhotonNetwork.RaiseEvent (PLAYER_TURN, unoPlayers[unoGamePlayerIndex], true, options );
 			int[] highlight = {
 				unoPlayers [unoGamePlayerIndex],
 				(int)card.cardColor,
 				Card.CONSIDER_COLOR,
 				(int)card.cardValue
 			};
-			PhotonNetwork.RaiseEvent (HIGHLIGHT_CARD, highlight, true, remove);
+			PhotonNetwork.RaiseEvent (HIGHLIGHT_CARD, highlight, true, options);
 		}
 	}
 	private void WhoShouldMoveNext(GameObject drawnCard)
@@ -347,16 +346,16 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks {
 					(int)Card.UnoCardValue.REVERSE
 				};
 				if (PhotonNetwork.isMasterClient) {
-					RaiseEventOptions remove = new RaiseEventOptions ();
-					remove.Receivers = ReceiverGroup.All;
-					PhotonNetwork.RaiseEvent (REMOVE_PLAYER_CARD_EVENT, unoPlayers[unoGamePlayerIndex], true, remove );
+					RaiseEventOptions options = new RaiseEventOptions ();
+					options.Receivers = ReceiverGroup.All;
+					PhotonNetwork.RaiseEvent (PLAYER_TURN, unoPlayers[unoGamePlayerIndex], true, options );
 					int[] highlight = {
 						unoPlayers [unoGamePlayerIndex],
 						(int)card.cardColor,
 						Card.CONSIDER_COLOR,
 						(int)Card.UnoCardValue.REVERSE
 					};
-					PhotonNetwork.RaiseEvent (HIGHLIGHT_CARD, highlight, true, remove);
+					PhotonNetwork.RaiseEvent (HIGHLIGHT_CARD, highlight, true, options);
 				}
 			}
 			//--------------SKIP--------------------
@@ -376,16 +375,16 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks {
 					(int)Card.UnoCardValue.DRAW_FOUR
 				};
 				if (PhotonNetwork.isMasterClient) {
-					RaiseEventOptions remove = new RaiseEventOptions ();
-					remove.Receivers = ReceiverGroup.All;
-					PhotonNetwork.RaiseEvent (REMOVE_PLAYER_CARD_EVENT, unoPlayers[unoGamePlayerIndex], true, remove );
+					RaiseEventOptions options = new RaiseEventOptions ();
+					options.Receivers = ReceiverGroup.All;
+					PhotonNetwork.RaiseEvent (PLAYER_TURN, unoPlayers[unoGamePlayerIndex], true, options );
 					int[] highlight = {
 						unoPlayers [unoGamePlayerIndex],
 						(int)card.cardColor,
 						Card.CONSIDER_COLOR,
 						(int)Card.UnoCardValue.DRAW_FOUR
 					};
-					PhotonNetwork.RaiseEvent (HIGHLIGHT_CARD, highlight, true, remove);
+					PhotonNetwork.RaiseEvent (HIGHLIGHT_CARD, highlight, true, options);
 				}
 			}
 			//----------WILD_CARD--------------
@@ -399,16 +398,16 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks {
 					(int)Card.UnoCardValue.WILD_CARD
 				};
 				if (PhotonNetwork.isMasterClient) {
-					RaiseEventOptions remove = new RaiseEventOptions ();
-					remove.Receivers = ReceiverGroup.All;
-					PhotonNetwork.RaiseEvent (REMOVE_PLAYER_CARD_EVENT, unoPlayers[unoGamePlayerIndex], true, remove );
+					RaiseEventOptions options = new RaiseEventOptions ();
+					options.Receivers = ReceiverGroup.All;
+					PhotonNetwork.RaiseEvent (PLAYER_TURN, unoPlayers[unoGamePlayerIndex], true, options );
 					int[] highlight = {
 						unoPlayers [unoGamePlayerIndex],
 						(int)card.cardColor,
 						Card.CONSIDER_COLOR,
 						(int)Card.UnoCardValue.WILD_CARD
 					};
-					PhotonNetwork.RaiseEvent (HIGHLIGHT_CARD, highlight, true, remove);
+					PhotonNetwork.RaiseEvent (HIGHLIGHT_CARD, highlight, true, options);
 				}
 			}
 		} else {
@@ -485,7 +484,7 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks {
 			Debug.LogError ("Game Player ID: "+unoPlayers[unoGamePlayerIndex]);
             re = new RaiseEventOptions();
             re.Receivers = ReceiverGroup.All;
-			PhotonNetwork.RaiseEvent (REMOVE_PLAYER_CARD_EVENT, unoPlayers [unoGamePlayerIndex], true, re);
+			PhotonNetwork.RaiseEvent (PLAYER_TURN, unoPlayers [unoGamePlayerIndex], true, re);
 			int[] highlight = {
 				unoPlayers [unoGamePlayerIndex],
 				(int)drawnUnoCard.cardColor,
@@ -501,16 +500,16 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks {
 		rightArrowAnim.SetBool ("reverse", !isDirectionLeft);
 		leftArrowAnim.SetBool ("reverse",!isDirectionLeft);
 		if (PhotonNetwork.isMasterClient) {
-			RaiseEventOptions remove = new RaiseEventOptions ();
-			remove.Receivers = ReceiverGroup.All;
-			PhotonNetwork.RaiseEvent (REMOVE_PLAYER_CARD_EVENT, unoPlayers[unoGamePlayerIndex], true, remove );
+			RaiseEventOptions options = new RaiseEventOptions ();
+			options.Receivers = ReceiverGroup.All;
+			PhotonNetwork.RaiseEvent (PLAYER_TURN, unoPlayers[unoGamePlayerIndex], true, options );
 			int[] highlight = {
 				unoPlayers [unoGamePlayerIndex],
 				(int)drawnUnoCard.cardColor,
 				Card.CONSIDER_COLOR,
 				(int)Card.UnoCardValue.REVERSE
 			};
-			PhotonNetwork.RaiseEvent (HIGHLIGHT_CARD, highlight, true, remove);
+			PhotonNetwork.RaiseEvent (HIGHLIGHT_CARD, highlight, true, options);
 		}
 	}
 	private void shuffleDiscardPileAndCreateDrawPile()
@@ -530,20 +529,19 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks {
 		}
 		unoDiscardPile.Clear ();
 		for (int i = unoCards.Count - 1; i > 0; i--) {
-			int ran1 = i;
-			int ran2 = UnityEngine.Random.Range(0,i + 1) ;
-			int t = unoCards[ran1];
-			unoCards[ran1] = unoCards[ran2];
-			unoCards[ran2] = t;
+			int randomIndex = UnityEngine.Random.Range(0,i + 1) ;
+			int swap = unoCards[i];
+			unoCards[i] = unoCards[randomIndex];
+			unoCards[randomIndex] = swap;
 		}
-		string u = string.Empty;
+		string drawPile = string.Empty;
 		int count = 0;
-		foreach (int v in unoCards) {
+		foreach (int card in unoCards) {
 			count++;
-			u = u + v + ", ";
+			drawPile = drawPile + card + ", ";
 		}
-		Debug.LogError ("Draw Pile " + u + " Count" + count);
-		u = string.Empty;
+		Debug.LogError ("Draw Pile " + drawPile + " Count" + count);
+		drawPile = string.Empty;
 		RaiseEventOptions re = new RaiseEventOptions{
 			Receivers = ReceiverGroup.All
 		};
@@ -592,7 +590,7 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks {
 			};
 			if (PhotonNetwork.isMasterClient) {
 				re.Receivers = ReceiverGroup.All;
-				PhotonNetwork.RaiseEvent (REMOVE_PLAYER_CARD_EVENT, unoPlayers[unoGamePlayerIndex], true, re );
+				PhotonNetwork.RaiseEvent (PLAYER_TURN, unoPlayers[unoGamePlayerIndex], true, re );
 				int[] highlight = {
 					unoPlayers [unoGamePlayerIndex],
 					(int)drawnUnoCard.cardColor,
@@ -611,7 +609,7 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks {
 			};
 			if (PhotonNetwork.isMasterClient) {
 				re.Receivers = ReceiverGroup.All;
-				PhotonNetwork.RaiseEvent (REMOVE_PLAYER_CARD_EVENT, unoPlayers[unoGamePlayerIndex], true, re );
+				PhotonNetwork.RaiseEvent (PLAYER_TURN, unoPlayers[unoGamePlayerIndex], true, re );
 				int[] highlight = {
 					unoPlayers [unoGamePlayerIndex],
 					(int)drawnUnoCard.cardColor,
@@ -740,7 +738,7 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks {
 			(int)card.cardValue
 		};
 		if (PhotonNetwork.isMasterClient) {
-			PhotonNetwork.RaiseEvent (REMOVE_PLAYER_CARD_EVENT, unoPlayers[unoGamePlayerIndex], true, re );
+			PhotonNetwork.RaiseEvent (PLAYER_TURN, unoPlayers[unoGamePlayerIndex], true, re );
 			int[] highlight = {
 				unoPlayers [unoGamePlayerIndex],
 				(int)card.cardColor,
@@ -768,8 +766,8 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks {
 	private bool hasDrawTwo(List<int> cards)
 	{
 		foreach (int card in cards) {
-			Card uo = unoCardsViews[card].GetComponent<Card> ();
-			if (uo.cardValue == Card.UnoCardValue.DRAW_TWO) {
+			Card unoCard = unoCardsViews[card].GetComponent<Card> ();
+			if (unoCard.cardValue == Card.UnoCardValue.DRAW_TWO) {
 				return true;
 			}
 		}
@@ -779,20 +777,19 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks {
 	public void shuffleUnoCards(List<int> deck)
 	{
 		for (int i = deck.Count - 1; i > 0; i--) {
-			int ran1 = i;
-			int ran2 = UnityEngine.Random.Range(0,i + 1) ;
-			int h = deck[ran1];
-			deck[ran1] = deck[ran2];
-			deck[ran2] = h;
+			int randomIndex = UnityEngine.Random.Range(0,i + 1) ;
+			int swap = deck[i];
+			deck[i] = deck[randomIndex];
+			deck[randomIndex] = swap;
 		}
-		string d = string.Empty;
+		string drawPile = string.Empty;
 		int count = 0;
-		foreach (int c in deck) {
+		foreach (int card in deck) {
 			count++;
-			d = d + c + ", ";
+			drawPile = drawPile + card + ", ";
 		}
-		Debug.LogError ("Draw Pile " + d + " Count" + count);
-		d = string.Empty;
+		Debug.LogError ("Draw Pile " + drawPile + " Count" + count);
+		drawPile = string.Empty;
 		if (PhotonNetwork.isMasterClient) {
 			RaiseEventOptions re = new RaiseEventOptions{
 				Receivers = ReceiverGroup.All

@@ -38,13 +38,13 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 				{
 					isUnoPlayerTurn = true;
 					turnPlayerId = unoPlayers[unoGamePlayerIndex];
-					Card unoCard = (Card)currentUnoCard.GetComponent(typeof(Card));
+					Card unoCard = currentUnoCard.GetComponent<Card>();
 					movePlayableCardsUp((int)unoCard.cardValue, (int)unoCard.cardColor);
 				}
 				else
 				{
 					int delay = UnityEngine.Random.Range(BOT_DELAY_MIN, BOT_DELAY_MAX);
-					Card unoCard = (Card)currentUnoCard.GetComponent(typeof(Card));
+					Card unoCard = currentUnoCard.GetComponent<Card>();
 					// The highlights layout is [playerId, colour, Card.CONSIDER_COLOR, value],
 					// taken from the current discard card so the bot matches against it.
 					highlights = new int[] { unoPlayers[unoGamePlayerIndex], (int)unoCard.cardColor, Card.CONSIDER_COLOR, (int)unoCard.cardValue };
@@ -69,7 +69,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 				if (unoPlayers[unoGamePlayerIndex] == PhotonNetwork.player.ID)
 				{
 					GameObject card = unoCardsViews[listUnoCards[i]];
-					GameObject go = Instantiate(card, deckPosition.transform.position, Quaternion.identity) as GameObject;
+					GameObject go = Instantiate(card, deckPosition.transform.position, Quaternion.identity);
 					go.transform.parent = unoCardContainer.transform;
 					instantiatedUnoCards.Add(listUnoCards[i], go);
 					RePositionUnoCards(go);
@@ -85,8 +85,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 			listUnoCards.Insert(0, unoPlayers[unoGamePlayerIndex]);
 			RaiseEventOptions options = new RaiseEventOptions();
 			options.Receivers = ReceiverGroup.All;
-			// Event code 40 is used literally here, not through a named constant.
-			PhotonNetwork.RaiseEvent(40, listUnoCards.ToArray(), true, options);
+			PhotonNetwork.RaiseEvent(DRAW_SIX_CARDS, listUnoCards.ToArray(), true, options);
 		}
 		// Both markers are reset on every path, including when hasSameColorCards held an
 		// unexpected value, so the next challenge starts clean.
@@ -105,7 +104,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 			if (unoPlayers[unoGamePlayerIndex] == PhotonNetwork.player.ID)
 			{
 				GameObject card = unoCardsViews[listUnoCards[i]];
-				GameObject go = Instantiate(card, deckPosition.transform.position, Quaternion.identity) as GameObject;
+				GameObject go = Instantiate(card, deckPosition.transform.position, Quaternion.identity);
 				go.transform.parent = unoCardContainer.transform;
 				instantiatedUnoCards.Add(listUnoCards[i], go);
 				RePositionUnoCards(go);
@@ -235,7 +234,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 				// Reparenting to the discard pile and setting sortingOrder to the child count
 				// draws the card above every card already there.
 				userTouchedCard.transform.parent = discardContainer.transform;
-				((SpriteRenderer)userTouchedCard.GetComponent(typeof(SpriteRenderer))).sortingOrder = discardContainer.transform.childCount;
+				userTouchedCard.GetComponent<SpriteRenderer>().sortingOrder = discardContainer.transform.childCount;
 
 				int number = 0;
 				GameObject dataValue = null;
@@ -247,7 +246,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 				{
 					foreach (KeyValuePair<int, GameObject> unoCard in instantiatedUnoCards)
 					{
-                        Card collectedCard = unoCard.Value.GetComponent(typeof(Card)) as Card;
+                        Card collectedCard = unoCard.Value.GetComponent<Card>();
                         if (unoCard.Value == userTouchedCard)
                         {
                             if(collectedCard.cardValue == Card.UnoCardValue.WILD_CARD ||
@@ -583,12 +582,10 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 			number = unoCards[0];
 		}
 
-		Card unoCard = (Card)currentUnoCard.GetComponent(typeof(Card));
-		Card collectedCardView = (Card)unoCardsViews[number].GetComponent(typeof(Card));
+		Card unoCard = currentUnoCard.GetComponent<Card>();
+		Card collectedCardView = unoCardsViews[number].GetComponent<Card>();
 
-		Card collectedCard = collectedCardView.GetComponent(typeof(Card)) as Card;
-		
-		Debug.LogError("Bot sent:" + collectedCard.cardValue + " " + collectedCard.cardColor);
+		Debug.LogError("Bot sent:" + collectedCardView.cardValue + " " + collectedCardView.cardColor);
 
 		// A drawn card that matches the discard's colour or value is played at once, unless it is
 		// a wild. Wild cards always go into the hand.
@@ -598,11 +595,11 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 			if (unoPlayers[unoGamePlayerIndex] == PhotonNetwork.player.ID)
 			{
 				AudioManager.getInstance().PlaySound(AudioManager.PLAY_PLACE_CARD);
-				GameObject go = Instantiate(unoCardsViews[number], deckPosition.transform.position, Quaternion.identity) as GameObject;
+				GameObject go = Instantiate(unoCardsViews[number], deckPosition.transform.position, Quaternion.identity);
 				deckToPlayerCard = go;
 				go.transform.SetParent(discardContainer.transform);
-				go.transform.localRotation = UnityEngine.Quaternion.Euler(0, 0, UnityEngine.Random.Range(-60, BOT_PLAYER_4_ID));
-				((SpriteRenderer)go.GetComponent(typeof(SpriteRenderer))).sortingOrder = discardContainer.transform.childCount;
+				go.transform.localRotation = Quaternion.Euler(0, 0, UnityEngine.Random.Range(-60, 60));
+				go.GetComponent<SpriteRenderer>().sortingOrder = discardContainer.transform.childCount;
 				startAnimateCardFromDeckToDiscardPile(false);
 				MoveUserCardsDownAndCircular();
 				startCircularToHorizontalAnimation();
@@ -631,7 +628,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
             if (unoPlayers[unoGamePlayerIndex] == PhotonNetwork.player.ID)
 			{
 				AudioManager.getInstance().PlaySound(AudioManager.PLAY_PLACE_CARD);
-				GameObject go = (wilcardCard = Instantiate(unoCardsViews[number], deckPosition.transform.position, Quaternion.identity) as GameObject);
+				GameObject go = (wilcardCard = Instantiate(unoCardsViews[number], deckPosition.transform.position, Quaternion.identity));
 				deckToPlayerCard = go;
 				go.transform.parent = gamePlayerInfos[unoPlayers[unoGamePlayerIndex]].unoCardContainer.transform;
 				instantiatedUnoCards.Add(number, go);
@@ -663,7 +660,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 		AudioManager.getInstance().StopSound(AudioManager.PLAY_TICK);
 		// The deck is the card indices 0..107. Every player's hand and the draw pile hold these
 		// indices, never card objects.
-		for (int i = 0; i < 108; i++)
+		for (int i = 0; i < TOTAL_UNO_CARDS; i++)
 		{
 			unoCards.Add(i);
 		}
@@ -702,8 +699,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 		options.Receivers = ReceiverGroup.All;
 
 
-		// Event code 50 is used literally and carries maxPlayers.
-		PhotonNetwork.RaiseEvent(50, maxPlayers, true, options);
+		PhotonNetwork.RaiseEvent(SYNCH_MAX_PLAYERS, maxPlayers, true, options);
 
 		PhotonNetwork.RaiseEvent(SEND_UNO_PLAYERS_LIST, unoPlayers.ToArray(), true, options);
 
@@ -928,7 +924,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 			// keeps its earlier value.
 			foreach (GameObject unoCard in unoWildFourCardsViews)
 			{
-				card = (Card)unoCard.GetComponent(typeof(Card));
+				card = unoCard.GetComponent<Card>();
 
 				if ((int) card.cardColor == color)
 				{
@@ -940,7 +936,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         {
 			foreach (GameObject unoCard in unoWildCardsViews)
 			{
-				card = (Card)unoCard.GetComponent(typeof(Card));
+				card = unoCard.GetComponent<Card>();
 
 				if ((int)card.cardColor == color)
 				{
@@ -949,11 +945,11 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 				}
 			}
 		}
-		GameObject go = Instantiate(currentUnoCard, discardContainer.transform.position, Quaternion.identity) as GameObject;
+		GameObject go = Instantiate(currentUnoCard, discardContainer.transform.position, Quaternion.identity);
         go.transform.SetParent(discardContainer.transform);
 		// Copies the rotation of the played card so the coloured replacement sits exactly over it.
 		go.transform.localRotation = pushedCard.transform.localRotation;
-		((SpriteRenderer)go.GetComponent(typeof(SpriteRenderer))).sortingOrder = discardContainer.transform.childCount;
+		go.GetComponent<SpriteRenderer>().sortingOrder = discardContainer.transform.childCount;
 		if (color == (int)Card.CardColor.YELLOW)
 		{
 			yellowParticle.Play();
@@ -978,12 +974,12 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 	/// </summary>
 	private int checkPlayerHasSameColorCards(int playerId,GameObject unoCard)
     {
-		Card discardUnoCard = (Card)unoCard.GetComponent(typeof(Card));
+		Card discardUnoCard = unoCard.GetComponent<Card>();
         List<int> playerCards = unoPlayersCard[playerId];
 		Card collectedCardView;
 		foreach (int card in playerCards)
 		{
-			collectedCardView = (Card)unoCardsViews[card].GetComponent(typeof(Card));
+			collectedCardView = unoCardsViews[card].GetComponent<Card>();
 			if (collectedCardView.cardColor == discardUnoCard.cardColor)
 			{
 				return 1;
@@ -1017,7 +1013,6 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 
 	private void sendUnoCard(int unoCard, GameObject pushedUnoCard)
 	{
-		Card colorValue = (Card)pushedUnoCard.GetComponent(typeof(Card));
 		RaiseEventOptions options = new RaiseEventOptions();
 		options.Receivers = ReceiverGroup.All;
 		int[] content = new int[2] { unoPlayers[unoGamePlayerIndex], unoCard};

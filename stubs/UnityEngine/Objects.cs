@@ -116,7 +116,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public T GetComponent<T>() where T : Component => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         internal Component CopyFor() { Component c = (Component)MemberwiseClone(); c.destroyed = false; return c; }
     }
 
