@@ -15,7 +15,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 		Debug.LogError("OnJoinedRoom " + PhotonNetwork.player.ID);
 		displayLog("Room Name " + PhotonNetwork.room.Name);
 		thisPlayerId = PhotonNetwork.player.ID;
-		if (roomId != -1)
+		if (roomId != ROOM_ID_DOESNT_EXISTS)
 		{
 			playerIndex = 0;
 			AudioManager.getInstance().PlaySound(AudioManager.PLAY_TICK);
@@ -29,15 +29,13 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 			Debug.LogError("Player " + player.ID);
 			if (player.ID != PhotonNetwork.player.ID)
 			{
-				GamePlayer gp1 = new GamePlayer(player.ID);
-				gamePlayers[playerIndex] = gp1;
+				gamePlayers[playerIndex] = new GamePlayer(player.ID);
 				playerIndex += 1;
 
 				unoPlayers.Add(player.ID);
 			}
 		}
-		GamePlayer gp = new GamePlayer(PhotonNetwork.player.ID);
-		gamePlayers[playerIndex] = gp;
+		gamePlayers[playerIndex] = new GamePlayer(PhotonNetwork.player.ID);
 		playerIndex += 1;
 		unoPlayers.Add(PhotonNetwork.player.ID);
 		LevelManager levelManager = LevelManager.getInstance();
@@ -359,16 +357,16 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 		// in unoPlayers keeps its length and order.
 		if (unoPlayerIndex == 0)
 		{
-			unoPlayers[unoPlayerIndex] = 30;
+			unoPlayers[unoPlayerIndex] = BOT_PLAYER_1_ID;
 
 		}
 		else if (unoPlayerIndex == 1)
 		{
-			unoPlayers[unoPlayerIndex] = 40;
+			unoPlayers[unoPlayerIndex] = BOT_PLAYER_2_ID;
 		}
 		else if (unoPlayerIndex == 2)
 		{
-			unoPlayers[unoPlayerIndex] = 50;
+			unoPlayers[unoPlayerIndex] = BOT_PLAYER_3_ID;
 		}
 		else if (unoPlayerIndex == 3)
 		{
@@ -382,9 +380,9 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 		{
 			// Hand and info are re-keyed from the leaver's id to the replacement id, so the same
 			// cards and seat UI carry on under the new id.
-			List<int> m = unoPlayersCard[otherPlayer.ID];
+			List<int> cards = unoPlayersCard[otherPlayer.ID];
 			unoPlayersCard.Remove(otherPlayer.ID);
-			unoPlayersCard.Add(unoPlayers[unoPlayerIndex], m);
+			unoPlayersCard.Add(unoPlayers[unoPlayerIndex], cards);
 			GamePlayerInfo info = gamePlayerInfos[otherPlayer.ID];
 			gamePlayerInfos.Remove(otherPlayer.ID);
 			gamePlayerInfos.Add(unoPlayers[unoPlayerIndex], info);
@@ -435,7 +433,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 				if (turnPlayerId != unoPlayers[unoGamePlayerIndex])
 				{
 					RaiseEventOptions raiseEventOptions = new RaiseEventOptions() { Receivers = ReceiverGroup.All };
-					PhotonNetwork.RaiseEvent(30, unoPlayers[unoGamePlayerIndex], true, raiseEventOptions);
+					PhotonNetwork.RaiseEvent(PLAYER_TURN, unoPlayers[unoGamePlayerIndex], true, raiseEventOptions);
 					PhotonNetwork.RaiseEvent(HIGHLIGHT_CARD, highlights, true, raiseEventOptions);
 				}
 			}
@@ -446,7 +444,7 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 			{
 				// A pending color choice by the leaver passes to the replacement, so play does not
 				// wait on a player who has gone.
-				colorChooserPlayerId = OFFLINE_PLAYER1_ID;
+				colorChooserPlayerId = -999;
 				isBeginWildCard = false;
 				makeBotChooseColor(unoPlayers[unoPlayerIndex]);
 			}
@@ -613,8 +611,8 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 		nonMasterCanStartGame = false;
 		// Online, the player count is read back from the room, so a game can start with fewer
 		// seats than were requested.
-		maxPlayers = isOfflineMode ? (byte)maxPlayers : (byte)PhotonNetwork.playerList.Length;
-		maxPlayers = isOfflineMode ? (byte)maxPlayers : (byte)PhotonNetwork.room.PlayerCount;
+		maxPlayers = isOfflineMode ? maxPlayers : (byte)PhotonNetwork.playerList.Length;
+		maxPlayers = isOfflineMode ? maxPlayers : (byte)PhotonNetwork.room.PlayerCount;
 		if (maxPlayers <= 1)
 		{
 			Debug.LogError("Not enough players begin");
@@ -626,8 +624,8 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 		if (maxPlayers == 2)
 		{
 			// The integer overload of Random.Range excludes its upper bound, so the count is at
-			// least DRAW_FOUR_CARDS and below FINE_PLAYER.
-			TOTAL_CARDS = UnityEngine.Random.Range(DRAW_FOUR_CARDS, FINE_PLAYER);
+			// least 39 and below 46.
+			TOTAL_CARDS = UnityEngine.Random.Range(39, 46);
 		}
 		// The room is closed before cards are dealt, so nobody joins during dealing.
 		IsGameStarted = true;
@@ -666,15 +664,15 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
 		pushCardButton.gameObject.SetActive(false);
 		isPlayerTurn = false;
 
-		int ci = getCardIndexFromUserCards(userTouchedCard.GetComponent<Card>());
-		// The card id is read before RemoveAt, because ci is no longer valid afterwards.
-		int ids = playerCards[ci];
-		playerCards.RemoveAt(ci);
+		int cardIndex = getCardIndexFromUserCards(userTouchedCard.GetComponent<Card>());
+		// The card id is read before RemoveAt, because cardIndex is no longer valid afterwards.
+		int cardId = playerCards[cardIndex];
+		playerCards.RemoveAt(cardIndex);
 		instantiatedCards.Remove(userTouchedCard);
 		moveUserCard();
 		AudioManager.getInstance().PlaySound(AudioManager.PLAY_PLACE_CARD);
 		// The payload carries the card id and the sender id.
-		int[] data = { ids, PhotonNetwork.player.ID };
+		int[] data = { cardId, PhotonNetwork.player.ID };
 		// With null options Photon delivers the event to the other clients only. The local client
 		// applies the card itself through handlePushedCard below.
 		PhotonNetwork.RaiseEvent(PUSHED_CARD, data, true, null);

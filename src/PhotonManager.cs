@@ -636,9 +636,9 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         // default.
         PhotonNetwork.player.NickName = PlayerPrefs.GetString("name");
         int avatar = PlayerPrefs.GetInt("avatar", 0);
-        ExitGames.Client.Photon.Hashtable p = new ExitGames.Client.Photon.Hashtable();
-        p.Add("pic", FB.IsLoggedIn && avatar == -1 ? AccessToken.CurrentAccessToken.UserId : "Empty:" + avatar);
-        PhotonNetwork.player.SetCustomProperties(p);
+        ExitGames.Client.Photon.Hashtable properties = new ExitGames.Client.Photon.Hashtable();
+        properties.Add("pic", FB.IsLoggedIn && avatar == -1 ? AccessToken.CurrentAccessToken.UserId : "Empty:" + avatar);
+        PhotonNetwork.player.SetCustomProperties(properties);
         if (instance.gameMode == LevelManager.GameMode.QUICK_PLAY)
         {
             Debug.LogError("Max Players:" + maxPlayers);
@@ -693,18 +693,18 @@ public partial class PhotonManager : Photon.PunBehaviour, IPunTurnManagerCallbac
         // content must already hold the event payload. Index 0 is the player whose seat is
         // highlighted and must be a key in gamePlayerInfos. Index 1 indexes unoCardsViews.
         int playerId = content[0];
-        int temp = beginCard = content[1];
+        int cardId = beginCard = content[1];
         // The card is created at the deck position and parented to the discard container, so the
         // animation starts from the deck.
-        currentUnoCard = unoCardsViews[temp];
+        currentUnoCard = unoCardsViews[cardId];
         GameObject unoCard = deckToPlayerCard = UnityEngine.Object.Instantiate(currentUnoCard, deckPosition.transform.position, Quaternion.identity);
         unoCard.transform.SetParent(discardContainer.transform);
         gamePlayerInfos[playerId].highlighter.SetActive(true);
         // List<int>.Remove drops the first entry equal to this card number, not the entry at that
         // index. The opening card leaves the draw list and joins the discard pile, so it cannot be
         // dealt again.
-        unoCards.Remove(temp);
-        unoDiscardPile.Add(temp);
+        unoCards.Remove(cardId);
+        unoDiscardPile.Add(cardId);
         startAnimateCardFromDeckToDiscardPile(true);
         Card card = deckToPlayerCard.GetComponent<Card>();
         string message = null;
