@@ -493,7 +493,7 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
         }
         else if (eventcode == SEND_MESSAGE)
         {
-            ChatMessage(((string)content), senderid);
+            ChatMessage((string)content, senderid);
 
         }
 
@@ -712,7 +712,7 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
     private void setOfflinePlayerPicture(Image profile, OfflinePlayer player)
     {
 
-        profile.sprite = avatars[(int)player.avatarId + 1];
+        profile.sprite = avatars[player.avatarId + 1];
     }
 
     private void setProfilePicture(PhotonPlayer player, Image profile)
@@ -744,11 +744,11 @@ public partial class PhotonManager : PunBehaviour, IPunTurnManagerCallbacks
             {
                 if (player.ID == offlinePlayers[0].ID)
                 {
-                    profile.sprite = avatars[(int)firstOfflinePlayer.avatarId + 1];
+                    profile.sprite = avatars[firstOfflinePlayer.avatarId + 1];
                 }
                 else if (player.ID == offlinePlayers[1].ID)
                 {
-                    profile.sprite = avatars[(int)secondOfflinePlayer.avatarId + 1];
+                    profile.sprite = avatars[secondOfflinePlayer.avatarId + 1];
                 }
 
 
